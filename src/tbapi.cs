@@ -1,0 +1,42 @@
+/*
+ * Declares three structs made only of public string fields, plus a BDDetail field in BDUMsg, with
+ * no methods; being value types, assigning one to another copies every field.
+ */
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Net.NetworkInformation;
+using System.Drawing.Imaging;
+using System.Web;
+namespace TBlib
+{
+    /// <summary>
+    /// 探测命令返回信息
+    /// </summary>
+    public struct BDreplyme
+    {
+        /// <summary>
+        /// In a default-constructed instance every string field here is null until assigned.
+        /// </summary>
+        public string TB;
+        public string user;
+        public string Time;
+        public string Summary;
+        public string PUrl;
+
+    }
+    public struct BDStoreThread
+    {
+        public string Title;
+        public string author;
+        public string time;
+        public string PUrl;
+    }
+    public struct BDUMsg
+    {
+        public string Email;
+        public string Phone;
+        public string User_Portrait;
+        public BDDetail User_Detail;
+
+    }
+}
