@@ -1868,7 +1868,7 @@ namespace TBlib
         {
             Boolean s_bool = false;
             string like_url = "http://tieba.baidu.com/f/like/commit/add";
-            string fid = TiebaEncodingHelper.GetFid(tb_kw);
+            string fid = getFid(tb_kw);
             string tbs = TiebaEncodingHelper.getTbs(BDUSS);
             string like_poststr = "fid=" + fid + "&fname=" + TiebaEncodingHelper.encodeutf8(tb_kw) + "&uid=" + TiebaEncodingHelper.encodegbk(name).Replace("%", "%25") + "&ie=gbk&tbs=" + tbs;
             string rets = TiebaWebRequestHelper.HTTP_GO(like_url, 1, like_poststr, BDUSS, "");
@@ -1885,7 +1885,7 @@ namespace TBlib
         {
             Boolean s_bool = false;
             string unlike_url = "http://tieba.baidu.com/f/like/commit/delete";
-            string fid = TiebaEncodingHelper.GetFid(tb_kw);
+            string fid = getFid(tb_kw);
             string tbs = TiebaEncodingHelper.getTbs(BDUSS);
             string like_poststr = "ie=utf-8&fid=" + fid + "&fname=" + TiebaEncodingHelper.encodeutf8(tb_kw + "&ie=utf-8") + "&uid=" + TiebaEncodingHelper.encodegbk(name).Replace("%", "%25") + "&tbs=" + tbs;
             string rets = TiebaWebRequestHelper.HTTP_GO(unlike_url, 1, like_poststr, BDUSS, "");
@@ -1917,7 +1917,7 @@ namespace TBlib
             string vcodeurl_s = "";
             string posturl;
             string URLstr = "http://c.tieba.baidu.com/c/c/post/add";
-            string fid = TiebaEncodingHelper.GetFid(tb_kw);
+            string fid = getFid(tb_kw);
             string tbs = TiebaEncodingHelper.getTbs(BDUSS);
             if (!IsOld)
             {
@@ -1989,7 +1989,7 @@ namespace TBlib
             string vcodeurl_s = "";
             string posturl;
             string URLstr = "http://c.tieba.baidu.com/c/c/post/add";
-            string fid = TiebaEncodingHelper.GetFid(tb_kw);
+            string fid = getFid(tb_kw);
             string tbs = TiebaEncodingHelper.getTbs(BDUSS);
             if (!IsOld)
                 posturl = BDUSS.Replace(";", "") + "&_client_id=" + TiebaEncodingHelper.getCid() + "&_client_type=" + Client_type + "&_client_version=4.1.2&anonymous=0&content=" + TiebaEncodingHelper.encodeutf8(content) + "&fid=" + fid + "&from=tieba&kw=" + TiebaEncodingHelper.encodeutf8(tb_kw) + "&tbs=" + tbs + "&tid=" + tid + "&timestamp=" + TiebaEncodingHelper.Timestamp().ToString() + "&vcode=" + vcode + "&vcode_md5=" + vcode_md5;
@@ -2060,7 +2060,7 @@ namespace TBlib
             string Vcodeurl_s = "";
             string posturl;
             string URLstr = "http://c.tieba.baidu.com/c/c/thread/add";
-            string fid = TiebaEncodingHelper.GetFid(tb_kw);
+            string fid = getFid(tb_kw);
             string tbs = TiebaEncodingHelper.getTbs(BDUSS);
             posturl = BDUSS.Replace(";", "") + "&_client_id=" + TiebaEncodingHelper.getCid() + "&_client_type=" + Client_type + "&_client_version=3.2.1&anonymous=0&content=" + TiebaEncodingHelper.encodeutf8(content) + "&fid=" + fid + "&from=tieba&kw=" + TiebaEncodingHelper.encodeutf8(tb_kw) + "&net_type=1&tbs=" + tbs + "&timestamp=" + TiebaEncodingHelper.Timestamp().ToString() + "&title=" + TiebaEncodingHelper.encodeutf8(title);
             posturl = posturl + "&sign=" + TiebaEncodingHelper.getSign(posturl);
@@ -2122,7 +2122,7 @@ namespace TBlib
             string msg1 = "未知错误";//返回信息s
             string posturl;
             string URLstr = "http://c.tieba.baidu.com/c/c/thread/add";
-            string fid = TiebaEncodingHelper.GetFid(tb_kw);
+            string fid = getFid(tb_kw);
             string tbs = TiebaEncodingHelper.getTbs(BDUSS);
             posturl = BDUSS.Replace(";", "") + "&_client_id=" + TiebaEncodingHelper.getCid() + "&_client_type=" + Client_type + "&_client_version=3.2.1&anonymous=0&content=" + TiebaEncodingHelper.encodeutf8(content) + "&fid=" + fid + "&from=tieba&kw=" + TiebaEncodingHelper.encodeutf8(tb_kw) + "&net_type=1&tbs=" + tbs + "&timestamp=" + TiebaEncodingHelper.Timestamp().ToString() + "&title=" + TiebaEncodingHelper.encodeutf8(title) + "&vcode=" + TiebaEncodingHelper.encodeutf8(vcode) + "&vcode_md5=" + vcode_md5 + "&vcode_tag=11";
             posturl = posturl + "&sign=" + TiebaEncodingHelper.getSign(posturl);
@@ -2218,7 +2218,7 @@ namespace TBlib
             {
                 string timestamp = Convert.ToString(TiebaEncodingHelper.Timestamp());
                 string posturl = "http://tieba.baidu.com/mo/q/apubpost?_t=" + timestamp;
-                string fid = TiebaEncodingHelper.GetFid(tbname);
+                string fid = getFid(tbname);
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 CookieContainer cookieCon = new System.Net.CookieContainer();
                 cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
@@ -2273,7 +2273,7 @@ namespace TBlib
             {
                 string timestamp = Convert.ToString(TiebaEncodingHelper.Timestamp());
                 string posturl = "http://tieba.baidu.com/mo/q/apubpost?_t=" + timestamp;
-                string fid = TiebaEncodingHelper.GetFid(tbname);
+                string fid = getFid(tbname);
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 CookieContainer cookieCon = new System.Net.CookieContainer();
                 cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
@@ -2326,7 +2326,7 @@ namespace TBlib
             {
                 string timestamp = Convert.ToString(TiebaEncodingHelper.Timestamp());
                 string posturl = "http://tieba.baidu.com/mo/q/apubpost?_t=" + timestamp;
-                string fid = TiebaEncodingHelper.GetFid(tbname);
+                string fid = getFid(tbname);
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 CookieContainer cookieCon = new System.Net.CookieContainer();
                 cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
@@ -2381,7 +2381,7 @@ namespace TBlib
             {
                 string timestamp = Convert.ToString(TiebaEncodingHelper.Timestamp());
                 string posturl = "http://tieba.baidu.com/mo/q/apubpost?_t=" + timestamp;
-                string fid = TiebaEncodingHelper.GetFid(tbname);
+                string fid = getFid(tbname);
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 CookieContainer cookieCon = new System.Net.CookieContainer();
                 cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
@@ -2436,7 +2436,7 @@ namespace TBlib
             {
                 string timestamp = Convert.ToString(TiebaEncodingHelper.Timestamp());
                 string posturl = "http://tieba.baidu.com/mo/q/apubpost?_t=" + timestamp;
-                string fid = TiebaEncodingHelper.GetFid(tbname);
+                string fid = getFid(tbname);
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 CookieContainer cookieCon = new System.Net.CookieContainer();
                 cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
@@ -2493,7 +2493,7 @@ namespace TBlib
             {
                 string timestamp = Convert.ToString(TiebaEncodingHelper.Timestamp());
                 string posturl = "http://tieba.baidu.com/mo/q/apubpost?_t=" + timestamp;
-                string fid = TiebaEncodingHelper.GetFid(tbname);
+                string fid = getFid(tbname);
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 CookieContainer cookieCon = new System.Net.CookieContainer();
                 cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
@@ -2546,7 +2546,7 @@ namespace TBlib
             try
             {
                 string timestamp = Convert.ToString(TiebaEncodingHelper.Timestamp());
-                string fid = TiebaEncodingHelper.GetFid(tbname);
+                string fid = getFid(tbname);
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 string posturl = BDUSS.Replace(";", "") + "&_client_id=" + TiebaEncodingHelper.getCid() + "&_client_type=2&_client_version=4.5.3&anonymous=0&content=" + TiebaEncodingHelper.encodeutf8(content) + "&fid=" + fid + @"&from=1316a&kw=" + TiebaEncodingHelper.encodeutf8(tbname) + @"&model=GT-N7100&net_type=3&new_vcode=1&stErrorNums=0&stMethod=1&stMode=1&stSize=131&stTime=100&stTimesNum=0&tbs=" + tbs + "&timestamp=" + TiebaEncodingHelper.Timestamp() + "&title=" + TiebaEncodingHelper.encodeutf8(title) + @"&vcode_tag=11";
                 posturl = posturl + "&sign=" + TiebaEncodingHelper.getSign(posturl);
@@ -2598,7 +2598,7 @@ namespace TBlib
             try
             {
                 string timestamp = Convert.ToString(TiebaEncodingHelper.Timestamp());
-                string fid = TiebaEncodingHelper.GetFid(tbname);
+                string fid = getFid(tbname);
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 string posturl = BDUSS.Replace(";", "") + "&_client_id=" + TiebaEncodingHelper.getCid() + "&_client_type=2&_client_version=4.5.3&anonymous=0&content=" + TiebaEncodingHelper.encodeutf8(content) + "&fid=" + fid + @"&from=1316a&kw=" + TiebaEncodingHelper.encodeutf8(tbname) + @"&model=GT-N7100&net_type=3&new_vcode=1&stErrorNums=0&stMethod=1&stMode=1&stSize=1375&stTime=350&stTimesNum=0&tbs=" + tbs + "&timestamp=" + TiebaEncodingHelper.Timestamp() + "&title=" + TiebaEncodingHelper.encodeutf8(title) + @"&vcode=" + vcode + "&vcode_md5=" + vmd5.Replace("+", "%2B").Replace("/", "%2F") + @"&vcode_tag=11";
                 posturl = posturl + "&sign=" + TiebaEncodingHelper.getSign(posturl);
@@ -2648,7 +2648,7 @@ namespace TBlib
             try
             {
                 string timestamp = Convert.ToString(TiebaEncodingHelper.Timestamp());
-                string fid = TiebaEncodingHelper.GetFid(tbname);
+                string fid = getFid(tbname);
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 string posturl = BDUSS.Replace(";", "") + "&_client_id=" + TiebaEncodingHelper.getCid() + "&_client_type=2&_client_version=4.5.3&anonymous=0&content=" + TiebaEncodingHelper.encodeutf8(content) + "&fid=" + fid + @"&from=1316a&is_ad=0&kw=" + TiebaEncodingHelper.encodeutf8(tbname) + @"&model=GT-N7100&net_type=3&new_vcode=1&stErrorNums=0&stMethod=1&stMode=1&stSize=131&stTime=100&stTimesNum=0&tbs=" + tbs + "&tid=" + tid + "&timestamp=" + TiebaEncodingHelper.Timestamp() + @"&vcode_tag=11";
                 posturl = posturl + "&sign=" + TiebaEncodingHelper.getSign(posturl);
@@ -2700,7 +2700,7 @@ namespace TBlib
             try
             {
                 string timestamp = Convert.ToString(TiebaEncodingHelper.Timestamp());
-                string fid = TiebaEncodingHelper.GetFid(tbname);
+                string fid = getFid(tbname);
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 string posturl = BDUSS.Replace(";", "") + "&_client_id=" + TiebaEncodingHelper.getCid() + "&_client_type=2&_client_version=4.5.3&anonymous=0&content=" + TiebaEncodingHelper.encodeutf8(content) + "&fid=" + fid + @"&from=1316a&is_ad=0&kw=" + TiebaEncodingHelper.encodeutf8(tbname) + @"&model=GT-N7100&net_type=3&new_vcode=1&stErrorNums=0&stMethod=1&stMode=1&stSize=1375&stTime=350&stTimesNum=0&tbs=" + tbs + "&tid=" + tid + "&timestamp=" + TiebaEncodingHelper.Timestamp() + @"&vcode=" + vcode + "&vcode_md5=" + vmd5.Replace("+", "%2B").Replace("/", "%2F") + @"&vcode_tag=11";
                 posturl = posturl + "&sign=" + TiebaEncodingHelper.getSign(posturl);
@@ -2751,7 +2751,7 @@ namespace TBlib
             try
             {
                 string timestamp = Convert.ToString(TiebaEncodingHelper.Timestamp());
-                string fid = TiebaEncodingHelper.GetFid(tbname);
+                string fid = getFid(tbname);
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 string posturl = BDUSS.Replace(";", "") + "&_client_id=" + TiebaEncodingHelper.getCid() + "&_client_type=2&_client_version=4.5.3&anonymous=0&content=" + TiebaEncodingHelper.encodeutf8(content) + "&fid=" + fid + @"&from=1316a&is_ad=0&kw=" + TiebaEncodingHelper.encodeutf8(tbname) + @"&model=GT-N7100&net_type=3&new_vcode=1&quote_id=" + pid + @"&stErrorNums=0&stMethod=1&stMode=1&stSize=131&stTime=100&stTimesNum=0&tbs=" + tbs + "&tid=" + tid + "&timestamp=" + TiebaEncodingHelper.Timestamp() + @"&vcode_tag=11";
                 posturl = posturl + "&sign=" + TiebaEncodingHelper.getSign(posturl);
@@ -2804,7 +2804,7 @@ namespace TBlib
             try
             {
                 string timestamp = Convert.ToString(TiebaEncodingHelper.Timestamp());
-                string fid = TiebaEncodingHelper.GetFid(tbname);
+                string fid = getFid(tbname);
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 string posturl = BDUSS.Replace(";", "") + "&_client_id=" + TiebaEncodingHelper.getCid() + "&_client_type=2&_client_version=4.5.3&anonymous=0&content=" + TiebaEncodingHelper.encodeutf8(content) + "&fid=" + fid + @"&from=1316a&is_ad=0&kw=" + TiebaEncodingHelper.encodeutf8(tbname) + @"&model=GT-N7100&net_type=3&new_vcode=1&quote_id=" + pid + @"&stErrorNums=0&stMethod=1&stMode=1&stSize=1375&stTime=350&stTimesNum=0&tbs=" + tbs + "&tid=" + tid + "&timestamp=" + TiebaEncodingHelper.Timestamp() + @"&vcode=" + vcode + "&vcode_md5=" + vmd5.Replace("+", "%2B").Replace("/", "%2F") + @"&vcode_tag=11";
                 posturl = posturl + "&sign=" + TiebaEncodingHelper.getSign(posturl);

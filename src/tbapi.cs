@@ -39,4 +39,37 @@ namespace TBlib
         public BDDetail User_Detail;
 
     }
+    public struct BDDetail
+    {
+        public string Age;
+        public string PostNum;
+        public string TBNum;
+        public string Genter;
+        public string PlaceOfBirth;
+        public string PlaceOfNow;
+        public string Profile;
+        public string Concern;
+        public string Fans;
+    }
+    public struct BDFeed
+    {
+        public string PostUrl;
+        public string TBName;
+        public string Title;
+        public string PostAuthor;
+        public string PostTime;
+        public string PostSign;
+        public string Content;
+        public string ImageUrl;
+        public string authorhead;
+    }
+    public struct BDMessages
+    {
+        public int Atme;
+        public int NewFans;
+        public int NewFriends;
+        public int NewGood;
+        public int RaBiShi;
+        public int Replyme;
+    }
 }
