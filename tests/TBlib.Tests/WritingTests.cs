@@ -89,7 +89,7 @@ namespace TBlib.Tests
         {
             string bduss = Stand.Login("poster", "post123");
             string word = Unique("主题");
-            Assert.True(Tieba.ClientPostOld(bduss, "csharp", word + "甲", "正文甲 @reader", "2", out string msg, out _, out _, out string errcode));
+            Assert.True(Tieba.ClientPostOld(bduss, "csharp", word + "甲", "正文甲 @小明", "2", out string msg, out _, out _, out string errcode));
             Assert.Equal(("0", "发帖成功"), (errcode, msg));
             Assert.True(Tieba.ClientPostThread(bduss, "csharp", word + "乙", "正文乙 #(image_emoticon5)", out _, out _, out _, out _, out errcode));
             Assert.Equal("0", errcode);
@@ -102,7 +102,7 @@ namespace TBlib.Tests
             Assert.Contains("正文丙 <img src='http://static.tieba.baidu.com/tb/editor/images/client/image_emoticon6.png'/>", wap[0]);
             Assert.Contains("src='http://imgsrc.baidu.com/forum/pic/item/wap.jpg'", wap[0]);
             Assert.Contains("image_emoticon5.png", Floors(list[1].Split(':')[0], out _)[0]);
-            Assert.Contains(Tieba.GetBDFeed(bduss), f => f.Title == word + "甲" && f.Content == "正文甲 @reader");
+            Assert.Contains(Tieba.GetBDFeed(bduss), f => f.Title == word + "甲" && f.Content == "正文甲 @小明");
             string[] result = null;
             string maxpage = "";
             Assert.True(Tieba.getSearchResult("正文乙", "1", ref result, ref maxpage));
