@@ -277,7 +277,7 @@ app.MapPost("/c/f/pb/page", (HttpContext c) =>
 app.MapPost("/c/f/pb/floor", (HttpContext c) =>
 {
     var t = store.FindThread(F(c, "kz"));
-    var floor = t?.Floors.FirstOrDefault(p => p.Id.ToString() == F(c, "pid"));
+    var floor = Floor(t, F(c, "pid"));
     if (floor == null) return Json(new JsonObject { ["error_code"] = "4", ["error_msg"] = "贴子可能已被删除" });
     int rn = Int(F(c, "rn"), 30), pn = Int(F(c, "pn"), 1);
     return Json(new JsonObject
@@ -423,12 +423,13 @@ app.MapPost("/c/c/forum/sign", (HttpContext c) =>
     return Json(new JsonObject { ["error_code"] = code, ["error_msg"] = msg });
 });
 
-// Posting: client API and WAP.
+// Posting: client API and WAP. A reply names its thread, and a reply in a floor that floor's pid too.
+Post Floor(Thread t, string pid) => t?.Floors.FirstOrDefault(p => p.Id.ToString() == pid);
+(Thread, Post) Target(Thread t, string pid) => pid == "" ? (t, null) : Floor(t, pid) is Post floor ? (t, floor) : (null, null);
+
 IResult ClientWrite(HttpContext c, bool isThread)
 {
-    var t = isThread ? null : store.FindThread(F(c, "tid"));
-    var floor = F(c, "quote_id") == "" ? null : t?.Floors.FirstOrDefault(p => p.Id.ToString() == F(c, "quote_id"));
-    if (F(c, "quote_id") != "" && floor == null) t = null;
+    var (t, floor) = Target(isThread ? null : store.FindThread(F(c, "tid")), F(c, "quote_id"));
     var r = store.Write(store.Session(F(c, "BDUSS")), F(c, "tbs"), F(c, "BDUSS"), ByFid(F(c, "fid")) ?? store.FindForum(F(c, "kw")), t, floor,
         isThread ? F(c, "title") : null, F(c, "content"), new string[0], F(c, "vcode_md5"), F(c, "vcode"));
     if (r.code == 0) return Json(new JsonObject { ["error_code"] = "0", ["error_msg"] = "", ["msg"] = "发送成功", ["tid"] = r.thread.Id.ToString(), ["pid"] = r.post.Id.ToString() });
@@ -443,9 +444,7 @@ app.MapPost("/c/c/post/add", (HttpContext c) => ClientWrite(c, false));
 app.MapPost("/mo/q/apubpost", (HttpContext c) =>
 {
     bool isThread = F(c, "src") == "2";
-    var t = isThread ? null : store.FindThread(F(c, "z"));
-    var floor = F(c, "pid") == "" ? null : t?.Floors.FirstOrDefault(p => p.Id.ToString() == F(c, "pid"));
-    if (F(c, "pid") != "" && floor == null) t = null;
+    var (t, floor) = Target(isThread ? null : store.FindThread(F(c, "z")), F(c, "pid"));
     var images = F(c, "upload_img_info").Split('|', StringSplitOptions.RemoveEmptyEntries).Select(i => i.Split(',')[0]);
     var r = store.Write(Web(c), F(c, "tbs"), c.Request.Cookies["BDUSS"], ByFid(F(c, "fid")), t, floor, isThread ? F(c, "ti") : null, F(c, "co"), images, F(c, "bs"), F(c, "input_vcode"));
     if (r.code == 0) return Json(new JsonObject { ["no"] = 0, ["error"] = "", ["data"] = new JsonObject { ["tid"] = r.thread.Id.ToString(), ["pid"] = r.post.Id.ToString() } });
