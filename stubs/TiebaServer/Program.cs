@@ -136,7 +136,10 @@ app.MapGet("/cgi-bin/genimg", (HttpContext c) =>
     store.Captchas.TryGetValue(c.Request.QueryString.Value.TrimStart('?'), out var answer) ? Results.Text(answer) : Results.NotFound());
 
 app.MapGet("/dc/common/tbs", (HttpContext c) =>
-    Json(new JsonObject { ["tbs"] = Store.Tbs(Web(c) != null ? c.Request.Cookies["BDUSS"] : ""), ["is_login"] = Web(c) != null ? 1 : 0 }));
+{
+    bool login = Web(c) != null;
+    return Json(new JsonObject { ["tbs"] = Store.Tbs(login ? c.Request.Cookies["BDUSS"] : ""), ["is_login"] = login ? 1 : 0 });
+});
 
 // Account and user pages.
 app.MapGet("/f/user/json_userinfo", (HttpContext c) =>
@@ -403,11 +406,12 @@ app.MapPost("/f/like/commit/{op}", (HttpContext c, string op) =>
 
 app.MapGet("/f/like/mylike", (HttpContext c) =>
 {
-    var likes = Web(c)?.Likes ?? new List<string>();
+    var u = Web(c);
+    var likes = u?.Likes ?? new List<string>();
     int pn = Int(Q(c, "pn"), 1), last = Pages(likes.Count, 20);
     var sb = new StringBuilder("<html><body><table><tr><th>贴吧名称</th><th>经验值<span class=\"cur_exp\">说明</span></th></tr>");
     foreach (var name in likes.Skip((pn - 1) * 20).Take(20))
-        sb.Append($"<tr><td><a href=\"/f?kw={Gbk(name)}\" title=\"{H(name)}\">{H(name)}</a></td><td><span class=\"cur_exp\">{store.Level(Web(c).Name, name) * 5}</span></td></tr>");
+        sb.Append($"<tr><td><a href=\"/f?kw={Gbk(name)}\" title=\"{H(name)}\">{H(name)}</a></td><td><span class=\"cur_exp\">{store.Level(u.Name, name) * 5}</span></td></tr>");
     sb.Append("</table><div class=\"pagination\">");
     if (pn < last) sb.Append($"<a href=\"/f/like/mylike?&pn={pn + 1}\">下一页</a><a href=\"/f/like/mylike?&pn={last}\">尾页</a>");
     return Html(sb + "</div></body></html>");
