@@ -528,6 +528,7 @@ app.MapPost("/pmc/userthreadinfo", (HttpContext c) =>
 
 app.MapGet("/i/msg/get_data", (HttpContext c) =>
 {
+    if (Web(c) == null) return Results.Text("initItiebaMessage([]);", "text/javascript; charset=utf-8");
     var u = ByPortrait(Q(c, "user"));
     var counts = new int[24];
     if (u != null)

@@ -19,6 +19,7 @@ namespace TBlib.Tests
             string res = "";
             BDMessages m = Tieba.getNewBDMessages(reader, p, ref res);
             Assert.Equal((1, 1), (m.Replyme, m.Atme));
+            Assert.Equal(default(BDMessages), Tieba.getNewBDMessages("BDUSS=madeup;", p, ref res));
 
             BDreplyme r = Assert.Single(Tieba.getReplyme(reader, p));
             Assert.Equal(("csharp", "reader的帖子 >> 回复你了 @reader ", ""), (r.TB, r.Summary, r.user));
