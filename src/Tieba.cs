@@ -24,7 +24,7 @@ namespace TBlib
         /// <returns></returns>
         public static string WAPlogin(string un, string pw)
         {
-            String targetURI = "http://wappass.baidu.com/passport/login";
+            String targetURI = "https://wappass.baidu.com/passport/login";
             HttpWebRequest loginRequest = (HttpWebRequest)WebRequest.Create(targetURI);
             loginRequest.Proxy = null;
             CookieContainer cookieCon = new CookieContainer();
@@ -63,7 +63,7 @@ namespace TBlib
         /// <returns></returns>
         public static string WAPlogin(string un, string pw, string proxy)
         {
-            String targetURI = "http://wappass.baidu.com/passport/login";
+            String targetURI = "https://wappass.baidu.com/passport/login";
             HttpWebRequest loginRequest = (HttpWebRequest)WebRequest.Create(targetURI);
             loginRequest.Proxy = null;
             CookieContainer cookieCon = new CookieContainer();
@@ -107,7 +107,7 @@ namespace TBlib
             try
             {
                 CookieContainer cookie = new CookieContainer();
-                ret = TiebaWebRequestHelper.http("http://c.tieba.baidu.com/c/s/login", 1, loginurl, ref cookie);
+                ret = TiebaWebRequestHelper.http("https://c.tieba.baidu.com/c/s/login", 1, loginurl, ref cookie);
             }
             catch
             {
@@ -153,7 +153,7 @@ namespace TBlib
             try
             {
                 CookieContainer cookie = new CookieContainer();
-                ret = TiebaWebRequestHelper.http("http://c.tieba.baidu.com/c/s/login", 1, loginurl, ref cookie);
+                ret = TiebaWebRequestHelper.http("https://c.tieba.baidu.com/c/s/login", 1, loginurl, ref cookie);
             }
             catch
             {

@@ -3,15 +3,21 @@
 // www.baidu.com, himg.baidu.com and message.tieba.baidu.com (their paths don't collide, so it routes by path; an
 // absolute-form request, as a proxy gets, is served the same way). Its state is in memory, loaded from
 // stubs/TiebaServer/data.json or the path given as its argument; every answer is worked out from that state and
-// from what the caller sends. Shapes are read off the code in src/Tieba.cs that parses each answer.
+// from what the caller sends. Shapes are read off the code in src/Tieba.cs that parses each answer. Sign-in is
+// served over HTTPS on 127.0.0.1:443, with a certificate made at start and written to $SSL_CERT_FILE (stubs/run
+// sets it, so the command trusts it); port 80 also tunnels a proxy's CONNECT to it.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Web;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -22,7 +28,32 @@ Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 Encoding gbk = Encoding.GetEncoding("GBK");
 var store = Store.Load(args.Length > 0 ? args[0] : "stubs/TiebaServer/data.json");
 var builder = WebApplication.CreateBuilder();
-builder.WebHost.UseUrls("http://127.0.0.1:80");
+var certRequest = new CertificateRequest("CN=Tieba stand-in", RSA.Create(2048), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+var names = new SubjectAlternativeNameBuilder();
+names.AddDnsName("wappass.baidu.com");
+names.AddDnsName("c.tieba.baidu.com");
+certRequest.CertificateExtensions.Add(names.Build());
+var cert = certRequest.CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+File.WriteAllText(Environment.GetEnvironmentVariable("SSL_CERT_FILE"), cert.ExportCertificatePem());
+builder.WebHost.ConfigureKestrel(k =>
+{
+    k.Listen(IPAddress.Loopback, 80, l => l.Use(next => async conn =>
+    {
+        var first = await conn.Transport.Input.ReadAsync();
+        bool connect = Encoding.ASCII.GetString(first.Buffer.First.Span).StartsWith("CONNECT ");
+        conn.Transport.Input.AdvanceTo(connect ? first.Buffer.End : first.Buffer.Start);
+        if (!connect)
+        {
+            await next(conn);
+            return;
+        }
+        await conn.Transport.Output.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n"));
+        using var tunnel = new TcpClient();
+        await tunnel.ConnectAsync(IPAddress.Loopback, 443);
+        await Task.WhenAny(conn.Transport.Input.AsStream().CopyToAsync(tunnel.GetStream()), tunnel.GetStream().CopyToAsync(conn.Transport.Output.AsStream()));
+    }));
+    k.Listen(IPAddress.Loopback, 443, l => l.UseHttps(cert));
+});
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
 var app = builder.Build();
 var gate = new SemaphoreSlim(1);
@@ -101,6 +132,7 @@ string Notices(User u, string n, string kind)
 // Sign-in: WAP form (cookie) and client API (BDUSS in the answer), with the login captcha rule.
 app.MapPost("/passport/login", (HttpContext c) =>
 {
+    if (!c.Request.IsHttps) return Results.Redirect("https://" + c.Request.Host + c.Request.Path);
     var u = store.FindUser(F(c, "username"));
     if (u != null && u.Password == F(c, "password"))
         c.Response.Cookies.Append("BDUSS", store.Login(u), new CookieOptions { Domain = ".baidu.com", Path = "/" });
@@ -109,6 +141,7 @@ app.MapPost("/passport/login", (HttpContext c) =>
 
 app.MapPost("/c/s/login", (HttpContext c) =>
 {
+    if (!c.Request.IsHttps) return Results.Redirect("https://" + c.Request.Host + c.Request.Path);
     var u = store.FindUser(F(c, "un"));
     string pw;
     try { pw = Encoding.UTF8.GetString(Convert.FromBase64String(F(c, "passwd"))); } catch (FormatException) { pw = null; }
