@@ -1686,7 +1686,7 @@ namespace TBlib
 
             //发送POST请求并获取服务器的回应流
             CookieContainer cookieCon = new System.Net.CookieContainer();
-            cookieCon.Add(new Uri(@"http://tieba.baidu.com"), new Cookie("BDUSS", TiebaEncodingHelper.getsubstr(BDUSS, "BDUSS=", ";", 0), "", "tieba.baidu.com"));
+            cookieCon.Add(new Uri(@"http://tieba.baidu.com"), new Cookie("BDUSS", TiebaEncodingHelper.getsubstr(BDUSS, "BDUSS=", ";", 0), "", ".baidu.com"));
             HttpWebRequest request;
             request = (HttpWebRequest)WebRequest.Create(@"http://himg.baidu.com/sys/upload/" + BDu_p);
 
@@ -1887,7 +1887,7 @@ namespace TBlib
             string unlike_url = "http://tieba.baidu.com/f/like/commit/delete";
             string fid = getFid(tb_kw);
             string tbs = TiebaEncodingHelper.getTbs(BDUSS);
-            string like_poststr = "ie=utf-8&fid=" + fid + "&fname=" + TiebaEncodingHelper.encodeutf8(tb_kw + "&ie=utf-8") + "&uid=" + TiebaEncodingHelper.encodegbk(name).Replace("%", "%25") + "&tbs=" + tbs;
+            string like_poststr = "ie=utf-8&fid=" + fid + "&fname=" + TiebaEncodingHelper.encodeutf8(tb_kw) + "&ie=utf-8&uid=" + TiebaEncodingHelper.encodegbk(name).Replace("%", "%25") + "&tbs=" + tbs;
             string rets = TiebaWebRequestHelper.HTTP_GO(unlike_url, 1, like_poststr, BDUSS, "");
             if (TiebaEncodingHelper.GetBetween(rets, "no\":", ",\"data") == "0") s_bool = true;
             return s_bool;

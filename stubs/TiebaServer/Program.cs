@@ -430,7 +430,7 @@ app.MapPost("/f/like/commit/{op}", (HttpContext c, string op) =>
 {
     var u = Web(c);
     var f = ByFid(F(c, "fid"));
-    if (u == null || F(c, "tbs") != Store.Tbs(c.Request.Cookies["BDUSS"]) || f == null || op != "add" && op != "delete")
+    if (u == null || F(c, "tbs") != Store.Tbs(c.Request.Cookies["BDUSS"]) || f == null || F(c, "fname") != f.Name || op != "add" && op != "delete")
         return Json(new JsonObject { ["no"] = u == null ? 1 : 3110004, ["data"] = new JsonObject(), ["error"] = u == null ? "未登录" : "参数错误" });
     u.Likes.Remove(f.Name);
     if (op == "add") u.Likes.Add(f.Name);
@@ -578,7 +578,7 @@ app.MapPost("/sys/upload/{portrait}", (HttpContext c, string portrait) =>
 {
     var u = ByPortrait(portrait);
     var file = c.Request.HasFormContentType ? c.Request.Form.Files["file"] : null;
-    if (u == null || file == null || file.Length == 0) return Json(new JsonObject { ["no"] = 1, ["error"] = "上传失败" });
+    if (u == null || Web(c) != u || file == null || file.Length == 0) return Json(new JsonObject { ["no"] = 1, ["error"] = "上传失败" });
     var bytes = new MemoryStream();
     file.CopyTo(bytes);
     u.Portrait = Store.Md5(u.Name + Convert.ToHexString(bytes.ToArray())).Substring(0, 16).ToLower();
