@@ -3018,7 +3018,7 @@ namespace TBlib
             const string url = "http://tieba.baidu.com/pmc/userthreadinfo";
             string poststr = string.Format("bywho={0}&curpage=1&pagenum=20", type);
             JObject jsonRte = JObject.Parse(TiebaWebRequestHelper.http(url, 1, poststr, ref cookieCon1));
-            for (int i = 0; i < (int)jsonRte[string.Format("{0}Posts", type.Replace("bawu", "barService").Replace("louzhu", "landlord"))]["userthreadinfo"]["totalnum"]; i++)
+            for (int i = 0; i < ((JArray)jsonRte[string.Format("{0}Posts", type.Replace("bawu", "barService").Replace("louzhu", "landlord"))]["userthreadinfo"]["data"]).Count; i++)
             {
                 BDReplyme.Add(new string[]{
                         (string)jsonRte[string.Format("{0}Posts",type.Replace("bawu","barService").Replace("louzhu","landlord"))]["userthreadinfo"]["data"][i]["forum_name"],

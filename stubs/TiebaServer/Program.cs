@@ -553,7 +553,7 @@ app.MapPost("/pmc/userthreadinfo", (HttpContext c) =>
             ["userthreadinfo"] = new JsonObject
             {
                 ["totalnum"] = list.Count,
-                ["data"] = new JsonArray(list.Select(t => (JsonNode)new JsonObject { ["forum_name"] = t.Forum, ["title"] = t.Title, ["content"] = t.Floors[0].Plain, ["sys_del_reason_no"] = t.Reason.ToString() }).ToArray()),
+                ["data"] = new JsonArray(list.Skip((Int(F(c, "curpage"), 1) - 1) * Int(F(c, "pagenum"), 20)).Take(Int(F(c, "pagenum"), 20)).Select(t => (JsonNode)new JsonObject { ["forum_name"] = t.Forum, ["title"] = t.Title, ["content"] = t.Floors[0].Plain, ["sys_del_reason_no"] = t.Reason.ToString() }).ToArray()),
             },
         },
     });

@@ -64,6 +64,7 @@ namespace TBlib.Tests
             Assert.Equal(new[] { "csharp", "被吧务删除的帖子", "违规内容一", "1" }, Assert.Single(Tieba.getDelThd(tester, "bawu")));
             Assert.Equal("被楼主删除的帖子", Assert.Single(Tieba.getDelThd(tester, "louzhu"))[1]);
             Assert.Equal(new[] { "编程", "被系统删除的帖子", "广告内容", "13" }, Assert.Single(Tieba.getDelThd(tester, "system")));
+            Assert.Equal(20, Tieba.getDelThd(Stand.Login("banned", "ban123"), "bawu").Count);
         }
 
         [Fact]
