@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -31,7 +32,7 @@ namespace TBlib
             byte[] loginPayLoadBytes = Encoding.UTF8.GetBytes(
             "username=" + TiebaEncodingHelper.encodeutf8(un) +
            "&password=" + TiebaEncodingHelper.encodeutf8(pw) +
-           "&submit=%E7%99%BB%E5%BD%95&quick_user=0&isphone=0&sp_login=waprate&uname_login=&loginmerge=1&vcodestr=&u=http%253A%252F%252Ftieba.baidu.com%252Fmo%252Fq----%252Csz%2540320_240-1-3---1%252Fm%253Ftn%253DbdIndex%2526lp%253D7202%2526uid%253D1435544283230_128&skin=default_v2&tpl=&ssid=&from=&uid=” ＋ get_cid () ＋ “&type=1&bd_page_type=");
+           "&submit=%E7%99%BB%E5%BD%95&quick_user=0&isphone=0&sp_login=waprate&uname_login=&loginmerge=1&vcodestr=&u=http%253A%252F%252Ftieba.baidu.com%252Fmo%252Fq----%252Csz%2540320_240-1-3---1%252Fm%253Ftn%253DbdIndex%2526lp%253D7202%2526uid%253D1435544283230_128&skin=default_v2&tpl=&ssid=&from=&uid=" + TiebaEncodingHelper.getCid() + "&type=1&bd_page_type=");
             loginRequest.Method = "POST";
             loginRequest.UserAgent = "Mozilla/5.0 (iPhone; CPU iPhone OS 5_0 like Mac OS X) AppleWebKit/534.46 (KHTML, like Gecko) Version/5.1 Mobile/9A5313e Safari/7534.48.3";
             loginRequest.ContentType = "application/x-www-form-urlencoded";
@@ -42,6 +43,7 @@ namespace TBlib
 
             HttpWebResponse loginResponse = (HttpWebResponse)loginRequest.GetResponse();
             Stream loginStream = loginResponse.GetResponseStream();
+            loginResponse.Close();
             CookieCollection cookCol = cookieCon.GetCookies(new Uri("http://tieba.baidu.com/"));
             string BDUSS = "";
             foreach (Cookie me in cookCol)
@@ -70,7 +72,7 @@ namespace TBlib
             byte[] loginPayLoadBytes = Encoding.UTF8.GetBytes(
             "username=" + TiebaEncodingHelper.encodeutf8(un) +
            "&password=" + TiebaEncodingHelper.encodeutf8(pw) +
-           "&submit=%E7%99%BB%E5%BD%95&quick_user=0&isphone=0&sp_login=waprate&uname_login=&loginmerge=1&vcodestr=&u=http%253A%252F%252Ftieba.baidu.com%252Fmo%252Fq----%252Csz%2540320_240-1-3---1%252Fm%253Ftn%253DbdIndex%2526lp%253D7202%2526uid%253D1435544283230_128&skin=default_v2&tpl=&ssid=&from=&uid=” ＋ get_cid () ＋ “&type=1&bd_page_type=");
+           "&submit=%E7%99%BB%E5%BD%95&quick_user=0&isphone=0&sp_login=waprate&uname_login=&loginmerge=1&vcodestr=&u=http%253A%252F%252Ftieba.baidu.com%252Fmo%252Fq----%252Csz%2540320_240-1-3---1%252Fm%253Ftn%253DbdIndex%2526lp%253D7202%2526uid%253D1435544283230_128&skin=default_v2&tpl=&ssid=&from=&uid=" + TiebaEncodingHelper.getCid() + "&type=1&bd_page_type=");
             loginRequest.Method = "POST";
             loginRequest.UserAgent = "Mozilla/5.0 (iPhone; CPU iPhone OS 5_0 like Mac OS X) AppleWebKit/534.46 (KHTML, like Gecko) Version/5.1 Mobile/9A5313e Safari/7534.48.3";
             loginRequest.ContentType = "application/x-www-form-urlencoded";
@@ -81,6 +83,7 @@ namespace TBlib
             requestStream.Close();
             HttpWebResponse loginResponse = (HttpWebResponse)loginRequest.GetResponse();
             Stream loginStream = loginResponse.GetResponseStream();
+            loginResponse.Close();
             CookieCollection cookCol = cookieCon.GetCookies(new Uri("http://tieba.baidu.com/"));
             string BDUSS = "";
             foreach (Cookie me in cookCol)
@@ -229,6 +232,7 @@ namespace TBlib
 
                 StreamReader sr = new StreamReader(((HttpWebResponse)oRequest.GetResponse()).GetResponseStream());
                 string html = sr.ReadToEnd();
+                sr.Close();
 
                 JObject json = JObject.Parse(html);
                 if ((string)json["error_code"] == "0")
@@ -368,6 +372,7 @@ namespace TBlib
 
                 StreamReader sr = new StreamReader(((HttpWebResponse)oRequest.GetResponse()).GetResponseStream());
                 string html = sr.ReadToEnd();
+                sr.Close();
 
                 JObject json = JObject.Parse(html);
                 if ((string)json["error_code"] == "0")
@@ -540,7 +545,7 @@ namespace TBlib
 
                             if (Convert.ToInt32(sub_post_number) > 2)//大于2显示
                             {
-                                subposttext = subposttext + "<a title='" + sub_post_number + "'  floor='" + floorstr + "'  id='sub" + (string)json["post_list"][i]["id"] + "' data-maxpage='" + (Convert.ToDouble(sub_post_number) / 30 > 0 & Convert.ToDouble(sub_post_number) / 30 < 1 ? 1 : Math.Round((decimal)(Convert.ToDouble(sub_post_number) / 30))) + "' tag='1'  onclick='openfloor(\\\"" + (string)json["post_list"][i]["id"] + "\\\")' style='margin-left: 60px;'>-还有[" + (Convert.ToInt32(sub_post_number) - 2) + "]楼没有加载，点击加载-</a>";
+                                subposttext = subposttext + "<a title='" + sub_post_number + "'  floor='" + floorstr + "'  id='sub" + (string)json["post_list"][i]["id"] + "' data-maxpage='" + (Convert.ToDouble(sub_post_number) / 30 > 0 & Convert.ToDouble(sub_post_number) / 30 < 1 ? 1 : Math.Ceiling((decimal)(Convert.ToDouble(sub_post_number) / 30))) + "' tag='1'  onclick='openfloor(\\\"" + (string)json["post_list"][i]["id"] + "\\\")' style='margin-left: 60px;'>-还有[" + (Convert.ToInt32(sub_post_number) - 2) + "]楼没有加载，点击加载-</a>";
                             }
                             subposttext = subposttext + "</ul>";
                             #endregion
@@ -615,6 +620,7 @@ namespace TBlib
 
             StreamReader sr = new StreamReader(((HttpWebResponse)oRequest.GetResponse()).GetResponseStream());
             string html = sr.ReadToEnd();
+            sr.Close();
 
             JObject json = JObject.Parse(html);
             if ((string)json["error_code"] == "0")
@@ -707,6 +713,7 @@ namespace TBlib
         /// </summary>
         /// <param name="BDUSS"></param>
         /// <returns></returns>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public static List<BDFeed> GetBDFeed(string BDUSS)
         {
             List<BDFeed> BDFeeds = new List<BDFeed>();
@@ -886,7 +893,7 @@ namespace TBlib
             string TopicString = "{" + LastMatch.Value.Replace(",\"ie\":\"utf-8\"},", "") + "}";
             List<HotMsg> toplist = new List<HotMsg>();
             JObject jso = JObject.Parse(TopicString);
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < Math.Min(20, ((JArray)jso["ret"]).Count); i++)
             {
                 HotMsg hotmsg = new HotMsg();
                 hotmsg.mul_id = (string)jso["ret"][i]["mul_id"];
@@ -1367,7 +1374,7 @@ namespace TBlib
                 lock (objlock)
                 {
                     postheadurl[Convert.ToInt32(BDfeednum[1])] = "http://tb.himg.baidu.com/sys/portrait/item/" + (string)jsond_2["data"]["portrait"];
-                    finishthread += 1;
+                    Interlocked.Increment(ref finishthread);
                 }
             }
             catch
@@ -1376,7 +1383,7 @@ namespace TBlib
                 {
 
                     postheadurl[Convert.ToInt32(BDfeednum[1])] = "./img/timg.jpg";
-                    finishthread += 1;
+                    Interlocked.Increment(ref finishthread);
                 }
             }
         }
@@ -1677,7 +1684,7 @@ namespace TBlib
             Stream reqStream = oRequest.GetRequestStream();
             reqStream.Write(bs, 0, bs.Length);
             reqStream.Close();
-            oRequest.GetResponse().GetResponseStream();
+            oRequest.GetResponse().GetResponseStream().Close();
         }
 
         public static void UpdataImg(string path, string BDUSS, string BDu_p)
@@ -1707,6 +1714,7 @@ namespace TBlib
             byte[] bs2 = Encoding.UTF8.GetBytes(TBlib.Properties.Resources.String2);
             WebClient wc = new WebClient();
             byte[] bs3 = wc.DownloadData(path);
+            wc.Dispose();
             Stream os;
             os = request.GetRequestStream();
             os.Write(bs, 0, bs.Length); //写入参数
@@ -1714,7 +1722,7 @@ namespace TBlib
             os.Write(bs2, 0, bs2.Length);
             os.Close();
             var respon = request.GetResponse() as HttpWebResponse;
-            respon.GetResponseStream();
+            respon.GetResponseStream().Close();
         }
 
         /// <summary>
@@ -2852,6 +2860,7 @@ namespace TBlib
                 reqStream.Close();
                 StreamReader sr = new StreamReader(((HttpWebResponse)oRequest.GetResponse()).GetResponseStream());
                 string html = sr.ReadToEnd();
+                sr.Close();
                 JObject json = JObject.Parse(html);
                 if ((string)json["error_code"] == "0")
                 {
@@ -2883,6 +2892,7 @@ namespace TBlib
             reqStream.Close();
             StreamReader sr = new StreamReader(((HttpWebResponse)oRequest.GetResponse()).GetResponseStream());
             JObject json = JObject.Parse(sr.ReadToEnd());
+            sr.Close();
             if ((string)json["error_code"] == "0")
             {
                 maxpage = (string)json["page"]["total_page"];
