@@ -1374,7 +1374,7 @@ namespace TBlib
                 lock (objlock)
                 {
                     postheadurl[Convert.ToInt32(BDfeednum[1])] = "http://tb.himg.baidu.com/sys/portrait/item/" + (string)jsond_2["data"]["portrait"];
-                    Interlocked.Increment(ref finishthread);
+                    finishthread += 1;
                 }
             }
             catch
@@ -1383,7 +1383,7 @@ namespace TBlib
                 {
 
                     postheadurl[Convert.ToInt32(BDfeednum[1])] = "./img/timg.jpg";
-                    Interlocked.Increment(ref finishthread);
+                    finishthread += 1;
                 }
             }
         }
