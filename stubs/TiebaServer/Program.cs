@@ -544,6 +544,7 @@ app.MapPost("/pmc/userthreadinfo", (HttpContext c) =>
 {
     var u = Web(c);
     string bywho = F(c, "bywho");
+    int page = Int(F(c, "curpage"), 1), size = Int(F(c, "pagenum"), 20);
     var list = store.Threads.Where(t => u != null && t.Author == u.Name && t.Deleted != "" && t.Deleted == bywho).ToList();
     return Json(new JsonObject
     {
@@ -553,7 +554,7 @@ app.MapPost("/pmc/userthreadinfo", (HttpContext c) =>
             ["userthreadinfo"] = new JsonObject
             {
                 ["totalnum"] = list.Count,
-                ["data"] = new JsonArray(list.Skip((Int(F(c, "curpage"), 1) - 1) * Int(F(c, "pagenum"), 20)).Take(Int(F(c, "pagenum"), 20)).Select(t => (JsonNode)new JsonObject { ["forum_name"] = t.Forum, ["title"] = t.Title, ["content"] = t.Floors[0].Plain, ["sys_del_reason_no"] = t.Reason.ToString() }).ToArray()),
+                ["data"] = new JsonArray(list.Skip((page - 1) * size).Take(size).Select(t => (JsonNode)new JsonObject { ["forum_name"] = t.Forum, ["title"] = t.Title, ["content"] = t.Floors[0].Plain, ["sys_del_reason_no"] = t.Reason.ToString() }).ToArray()),
             },
         },
     });
