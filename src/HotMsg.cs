@@ -1,13 +1,6 @@
-/*
- * Defines a plain record whose four properties are all strings, so callers must parse even the
- * reply count before doing any arithmetic with it.
- */
 namespace TBlib
 {
     #region 热帖消息
-    /// <summary>
-    /// Every property stays null until it is set, and nothing here checks the values.
-    /// </summary>
     public class HotMsg
     {
         /// <summary>

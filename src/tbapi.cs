@@ -1,7 +1,3 @@
-/*
- * Declares three structs made only of public string fields, plus a BDDetail field in BDUMsg, with
- * no methods; being value types, assigning one to another copies every field.
- */
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Net.NetworkInformation;
@@ -14,9 +10,6 @@ namespace TBlib
     /// </summary>
     public struct BDreplyme
     {
-        /// <summary>
-        /// In a default-constructed instance every string field here is null until assigned.
-        /// </summary>
         public string TB;
         public string user;
         public string Time;
