@@ -1853,9 +1853,9 @@ namespace TBlib
             string msg1 = "UNKNOW";
             string posturl = bduss.Replace(";", "") + "&_client_id=" + TiebaEncodingHelper.getCid() + "&_client_type=2&_client_version=6.2.2&fid=&kw=" + HttpUtility.UrlEncode(Name, System.Text.Encoding.UTF8) + "&tbs=" + TiebaEncodingHelper.getTbs(bduss) + "&timestamp=" + TiebaEncodingHelper.Timestamp().ToString();
             posturl = posturl + "&sign=" + TiebaEncodingHelper.getSign(posturl);
-            string text52 = TiebaWebRequestHelper.HTTP_GO("http://c.tieba.baidu.com/c/c/forum/sign", 1, posturl, bduss, "");
-            error_code = TiebaEncodingHelper.GetBetween(text52, "error_code\":\"", "\"");
-            msg1 = System.Text.RegularExpressions.Regex.Unescape(TiebaEncodingHelper.GetBetween(text52, "error_msg\":\"", "\""));
+            string ret = TiebaWebRequestHelper.HTTP_GO("http://c.tieba.baidu.com/c/c/forum/sign", 1, posturl, bduss, "");
+            error_code = TiebaEncodingHelper.GetBetween(ret, "error_code\":\"", "\"");
+            msg1 = System.Text.RegularExpressions.Regex.Unescape(TiebaEncodingHelper.GetBetween(ret, "error_msg\":\"", "\""));
             if (msg1 == "")
                 msg1 = "签到超时";
             msg = msg1;
@@ -1939,10 +1939,10 @@ namespace TBlib
                     posturl = BDUSS.Replace(";", "") + "&_client_id=" + TiebaEncodingHelper.getCid() + "&_client_type=" + Client_type + "&_client_version=3.2.1&anonymous=0&content=" + TiebaEncodingHelper.encodeutf8(content) + "&fid=" + fid + "&from=tieba&kw=" + TiebaEncodingHelper.encodeutf8(tb_kw) + "&net_type=1&tbs=" + tbs + "&tid=" + tid;
             }
             posturl = posturl + "&sign=" + TiebaEncodingHelper.getSign(posturl);
-            string text52 = TiebaWebRequestHelper.HTTP_GO(URLstr, 1, posturl, BDUSS, "");
-            string error_code = TiebaEncodingHelper.GetBetween(text52, "error_code\":\"", "\"");
+            string ret = TiebaWebRequestHelper.HTTP_GO(URLstr, 1, posturl, BDUSS, "");
+            string error_code = TiebaEncodingHelper.GetBetween(ret, "error_code\":\"", "\"");
 
-            JObject json = JObject.Parse(text52);
+            JObject json = JObject.Parse(ret);
             errcode = error_code;
             if (error_code == "0")
             {
@@ -2009,10 +2009,10 @@ namespace TBlib
                     posturl = BDUSS.Replace(";", "") + "&_client_id=" + TiebaEncodingHelper.getCid() + "&_client_type=" + Client_type + "&_client_version=3.2.1&anonymous=0&content=" + TiebaEncodingHelper.encodeutf8(content) + "&fid=" + fid + "&from=tieba&kw=" + TiebaEncodingHelper.encodeutf8(tb_kw) + "&net_type=1&tbs=" + tbs + "&tid=" + tid + "&vcode=" + TiebaEncodingHelper.encodeutf8(vcode) + "&vcode_md5=" + vcode_md5;
             }
             posturl = posturl + "&sign=" + TiebaEncodingHelper.getSign(posturl);
-            string text52 = TiebaWebRequestHelper.HTTP_GO(URLstr, 1, posturl, BDUSS, "");
-            string error_code = TiebaEncodingHelper.GetBetween(text52, "error_code\":\"", "\"");
+            string ret = TiebaWebRequestHelper.HTTP_GO(URLstr, 1, posturl, BDUSS, "");
+            string error_code = TiebaEncodingHelper.GetBetween(ret, "error_code\":\"", "\"");
             Vcode_md5 = "";
-            JObject json = JObject.Parse(text52);
+            JObject json = JObject.Parse(ret);
             errcode = error_code;
             if (error_code == "0")
             {
@@ -2072,9 +2072,9 @@ namespace TBlib
             string tbs = TiebaEncodingHelper.getTbs(BDUSS);
             posturl = BDUSS.Replace(";", "") + "&_client_id=" + TiebaEncodingHelper.getCid() + "&_client_type=" + Client_type + "&_client_version=3.2.1&anonymous=0&content=" + TiebaEncodingHelper.encodeutf8(content) + "&fid=" + fid + "&from=tieba&kw=" + TiebaEncodingHelper.encodeutf8(tb_kw) + "&net_type=1&tbs=" + tbs + "&timestamp=" + TiebaEncodingHelper.Timestamp().ToString() + "&title=" + TiebaEncodingHelper.encodeutf8(title);
             posturl = posturl + "&sign=" + TiebaEncodingHelper.getSign(posturl);
-            string text52 = TiebaWebRequestHelper.HTTP_GO(URLstr, 1, posturl, BDUSS, "");
-            string error_code = TiebaEncodingHelper.GetBetween(text52, "error_code\":\"", "\"");
-            JObject json1 = JObject.Parse(text52);
+            string ret = TiebaWebRequestHelper.HTTP_GO(URLstr, 1, posturl, BDUSS, "");
+            string error_code = TiebaEncodingHelper.GetBetween(ret, "error_code\":\"", "\"");
+            JObject json1 = JObject.Parse(ret);
             errcode = error_code;
             if (error_code == "0")
             {
@@ -2134,11 +2134,11 @@ namespace TBlib
             string tbs = TiebaEncodingHelper.getTbs(BDUSS);
             posturl = BDUSS.Replace(";", "") + "&_client_id=" + TiebaEncodingHelper.getCid() + "&_client_type=" + Client_type + "&_client_version=3.2.1&anonymous=0&content=" + TiebaEncodingHelper.encodeutf8(content) + "&fid=" + fid + "&from=tieba&kw=" + TiebaEncodingHelper.encodeutf8(tb_kw) + "&net_type=1&tbs=" + tbs + "&timestamp=" + TiebaEncodingHelper.Timestamp().ToString() + "&title=" + TiebaEncodingHelper.encodeutf8(title) + "&vcode=" + TiebaEncodingHelper.encodeutf8(vcode) + "&vcode_md5=" + vcode_md5 + "&vcode_tag=11";
             posturl = posturl + "&sign=" + TiebaEncodingHelper.getSign(posturl);
-            string text52 = TiebaWebRequestHelper.HTTP_GO(URLstr, 1, posturl, BDUSS, "");
+            string ret = TiebaWebRequestHelper.HTTP_GO(URLstr, 1, posturl, BDUSS, "");
             vcodemd5 = "";
             string vcodeurl_s = "";
-            string error_code = TiebaEncodingHelper.GetBetween(text52, "error_code\":\"", "\"");
-            JObject json1 = JObject.Parse(text52);
+            string error_code = TiebaEncodingHelper.GetBetween(ret, "error_code\":\"", "\"");
+            JObject json1 = JObject.Parse(ret);
             errcode = error_code;
             if (error_code == "0")
             {
@@ -2154,7 +2154,7 @@ namespace TBlib
                 vcodemd5 = (string)json1["info"]["vcode_md5"];
                 vcodeurl_s = (string)json1["info"]["vcode_pic_url"];
                 msg1 = error_code == "5" ? "需要验证码" : "验证码错误";
-                vcodemd5 = TiebaEncodingHelper.GetBetween(text52, "vcode_md5\":\"", "\",");
+                vcodemd5 = TiebaEncodingHelper.GetBetween(ret, "vcode_md5\":\"", "\",");
             }
             else if (error_code == "220034")
             {
