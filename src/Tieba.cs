@@ -1399,34 +1399,34 @@ namespace TBlib
             List<BDreplyme> BDReplyme = new List<BDreplyme>();
             string posturl = "http://tieba.baidu.com/i/" + user_p + "?fr=home";
 
-            BDreplyme body2;
-            string data2, b2, b22, upper2;
+            BDreplyme body;
+            string data, title, content, html;
 
             CookieContainer cookieCon = new System.Net.CookieContainer();
             cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-            upper2 = TiebaWebRequestHelper.http(posturl, 0, true, "", ref cookieCon);
-            upper2 = TiebaEncodingHelper.getsubstr(upper2, "PageData.itieba_id = '", "';");
+            html = TiebaWebRequestHelper.http(posturl, 0, true, "", ref cookieCon);
+            html = TiebaEncodingHelper.getsubstr(html, "PageData.itieba_id = '", "';");
 
-            string url = "http://tieba.baidu.com/i/" + upper2 + "/replyme";
-            upper2 = TiebaWebRequestHelper.http(url, 0, false, "", ref cookieCon);
-            string pattern2 =
+            string url = "http://tieba.baidu.com/i/" + html + "/replyme";
+            html = TiebaWebRequestHelper.http(url, 0, false, "", ref cookieCon);
+            string pattern =
                        @"replyme_text clearfix j_replyme([\s\S]+?)reply icon_reply";
-            foreach (Match m2 in Regex.Matches(upper2, pattern2))
+            foreach (Match m in Regex.Matches(html, pattern))
             {
-                data2 = ((Match)m2).Value;
-                body2.PUrl = "http://tieba.baidu.com/" + TiebaEncodingHelper.getsubstr(data2, "replyme_content\"><a href=\""
+                data = m.Value;
+                body.PUrl = "http://tieba.baidu.com/" + TiebaEncodingHelper.getsubstr(data, "replyme_content\"><a href=\""
                     , "\" target=\"_blank\">");
-                body2.TB = TiebaEncodingHelper.getsubstr(data2, "\"  target=\"_blank\">"
+                body.TB = TiebaEncodingHelper.getsubstr(data, "\"  target=\"_blank\">"
                     , "</a>");
-                body2.Time = TiebaEncodingHelper.getsubstr(data2, "feed_time\">"
+                body.Time = TiebaEncodingHelper.getsubstr(data, "feed_time\">"
                     , "</div>");
-                b2 = TiebaEncodingHelper.getsubstr(data2, "itb_thread", "_blank");
-                b2 = TiebaEncodingHelper.getsubstr(b2, "title=\"", "\" target=");
-                b22 = TiebaEncodingHelper.getsubstr(data2, "replyme_content", "feed_rich");
-                b22 = TiebaEncodingHelper.getsubstr(b22, "target=\"_blank\">", "</a></div>");
-                body2.Summary = b2 + " >> " + b22;
-                body2.user = "";
-                BDReplyme.Add(body2);
+                title = TiebaEncodingHelper.getsubstr(data, "itb_thread", "_blank");
+                title = TiebaEncodingHelper.getsubstr(title, "title=\"", "\" target=");
+                content = TiebaEncodingHelper.getsubstr(data, "replyme_content", "feed_rich");
+                content = TiebaEncodingHelper.getsubstr(content, "target=\"_blank\">", "</a></div>");
+                body.Summary = title + " >> " + content;
+                body.user = "";
+                BDReplyme.Add(body);
             }
             return BDReplyme;
 
@@ -1444,34 +1444,34 @@ namespace TBlib
             List<BDreplyme> BDReplyme = new List<BDreplyme>();
             string posturl = "http://tieba.baidu.com/i/" + user_p + "?fr=home";
 
-            BDreplyme body2;
-            string data2, b2, b22, upper2;
+            BDreplyme body;
+            string data, title, content, html;
 
             CookieContainer cookieCon = new System.Net.CookieContainer();
             cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-            upper2 = TiebaWebRequestHelper.http(posturl, 0, true, "", ref cookieCon);
-            upper2 = TiebaEncodingHelper.getsubstr(upper2, "PageData.itieba_id = '", "';");
+            html = TiebaWebRequestHelper.http(posturl, 0, true, "", ref cookieCon);
+            html = TiebaEncodingHelper.getsubstr(html, "PageData.itieba_id = '", "';");
 
-            string url = "http://tieba.baidu.com/i/" + upper2 + "/replyme";
-            upper2 = TiebaWebRequestHelper.http(url, 0, false, "", ref cookieCon);
-            string pattern2 =
+            string url = "http://tieba.baidu.com/i/" + html + "/replyme";
+            html = TiebaWebRequestHelper.http(url, 0, false, "", ref cookieCon);
+            string pattern =
                        @"replyme_text clearfix j_replyme([\s\S]+?)reply icon_reply";
-            foreach (Match m2 in Regex.Matches(upper2, pattern2))
+            foreach (Match m in Regex.Matches(html, pattern))
             {
-                data2 = ((Match)m2).Value;
-                body2.PUrl = "http://tieba.baidu.com/" + TiebaEncodingHelper.getsubstr(data2, "replyme_content\"><a href=\""
+                data = m.Value;
+                body.PUrl = "http://tieba.baidu.com/" + TiebaEncodingHelper.getsubstr(data, "replyme_content\"><a href=\""
                     , "\" target=\"_blank\">");
-                body2.TB = TiebaEncodingHelper.getsubstr(data2, "\"  target=\"_blank\">"
+                body.TB = TiebaEncodingHelper.getsubstr(data, "\"  target=\"_blank\">"
                     , "</a>");
-                body2.Time = TiebaEncodingHelper.getsubstr(data2, "feed_time\">"
+                body.Time = TiebaEncodingHelper.getsubstr(data, "feed_time\">"
                     , "</div>");
-                b2 = TiebaEncodingHelper.getsubstr(data2, "itb_thread", "_blank");
-                b2 = TiebaEncodingHelper.getsubstr(b2, "title=\"", "\" target=");
-                b22 = TiebaEncodingHelper.getsubstr(data2, "replyme_content", "feed_rich");
-                b22 = TiebaEncodingHelper.getsubstr(b22, "target=\"_blank\">", "</a></div>");
-                body2.Summary = b2 + "||" + b22;
-                body2.user = TiebaEncodingHelper.getsubstr(data2, "_blank\">", "：</a></div>");
-                BDReplyme.Add(body2);
+                title = TiebaEncodingHelper.getsubstr(data, "itb_thread", "_blank");
+                title = TiebaEncodingHelper.getsubstr(title, "title=\"", "\" target=");
+                content = TiebaEncodingHelper.getsubstr(data, "replyme_content", "feed_rich");
+                content = TiebaEncodingHelper.getsubstr(content, "target=\"_blank\">", "</a></div>");
+                body.Summary = title + "||" + content;
+                body.user = TiebaEncodingHelper.getsubstr(data, "_blank\">", "：</a></div>");
+                BDReplyme.Add(body);
             }
             return BDReplyme;
 
@@ -1488,34 +1488,34 @@ namespace TBlib
             List<BDreplyme> BDReplyme = new List<BDreplyme>();
             string posturl = "http://tieba.baidu.com/i/" + user_p + "?fr=home";
 
-            BDreplyme body2;
-            string data2, b2, b22, upper2;
+            BDreplyme body;
+            string data, title, content, html;
 
             CookieContainer cookieCon = new System.Net.CookieContainer();
             cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-            upper2 = TiebaWebRequestHelper.http(posturl, 0, true, "", ref cookieCon);
-            upper2 = TiebaEncodingHelper.getsubstr(upper2, "PageData.itieba_id = '", "';");
+            html = TiebaWebRequestHelper.http(posturl, 0, true, "", ref cookieCon);
+            html = TiebaEncodingHelper.getsubstr(html, "PageData.itieba_id = '", "';");
 
-            string url = "http://tieba.baidu.com/i/" + upper2 + "/atme";
-            upper2 = TiebaWebRequestHelper.http(url, 0, false, "", ref cookieCon);
-            string pattern2 =
+            string url = "http://tieba.baidu.com/i/" + html + "/atme";
+            html = TiebaWebRequestHelper.http(url, 0, false, "", ref cookieCon);
+            string pattern =
                        @"atme_text clearfix j_atme([\s\S]+?)reply icon_reply";
-            foreach (Match m2 in Regex.Matches(upper2, pattern2))
+            foreach (Match m in Regex.Matches(html, pattern))
             {
-                data2 = ((Match)m2).Value;
-                body2.PUrl = "http://tieba.baidu.com/" + TiebaEncodingHelper.getsubstr(data2, "atme_content\"><a href=\""
+                data = m.Value;
+                body.PUrl = "http://tieba.baidu.com/" + TiebaEncodingHelper.getsubstr(data, "atme_content\"><a href=\""
                     , "\" target=\"_blank\">");
-                body2.TB = TiebaEncodingHelper.getsubstr(data2, "\"  target=\"_blank\">"
+                body.TB = TiebaEncodingHelper.getsubstr(data, "\"  target=\"_blank\">"
                     , "</a>");
-                body2.Time = TiebaEncodingHelper.getsubstr(data2, "feed_time\">"
+                body.Time = TiebaEncodingHelper.getsubstr(data, "feed_time\">"
                     , "</div>");
-                b2 = TiebaEncodingHelper.getsubstr(data2, "itb_thread", "_blank");
-                b2 = TiebaEncodingHelper.getsubstr(b2, "title=\"", "\" target=");
-                b22 = TiebaEncodingHelper.getsubstr(data2, "atme_content", "feed_from");
-                b22 = TiebaEncodingHelper.getsubstr(b22, "target=\"_blank\">", "</a></div>");
-                body2.Summary = b2 + "||" + b22;
-                body2.user = TiebaEncodingHelper.getsubstr(data2, "_blank\">", "：</a></div>");
-                BDReplyme.Add(body2);
+                title = TiebaEncodingHelper.getsubstr(data, "itb_thread", "_blank");
+                title = TiebaEncodingHelper.getsubstr(title, "title=\"", "\" target=");
+                content = TiebaEncodingHelper.getsubstr(data, "atme_content", "feed_from");
+                content = TiebaEncodingHelper.getsubstr(content, "target=\"_blank\">", "</a></div>");
+                body.Summary = title + "||" + content;
+                body.user = TiebaEncodingHelper.getsubstr(data, "_blank\">", "：</a></div>");
+                BDReplyme.Add(body);
             }
             return BDReplyme;
 
@@ -1529,22 +1529,22 @@ namespace TBlib
         /// <returns></returns>
         public static List<string> getFans(string BDUSS, string user_p)
         {
-            List<string> BDreplyme = new List<string>();
+            List<string> fans = new List<string>();
 
-            string rows, n, inid, portalt, poststr;
+            string rows, n, inid, portalt, html;
 
             CookieContainer cookieCon = new System.Net.CookieContainer();
             cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
             string posturl = "http://tieba.baidu.com/i/" + user_p + "?fr=home";
-            poststr = TiebaWebRequestHelper.http(posturl, 0, true, "", ref cookieCon);
-            poststr = TiebaEncodingHelper.getsubstr(poststr, "PageData.itieba_id = '", "';");
+            html = TiebaWebRequestHelper.http(posturl, 0, true, "", ref cookieCon);
+            html = TiebaEncodingHelper.getsubstr(html, "PageData.itieba_id = '", "';");
 
-            string url = "http://tieba.baidu.com/i/" + poststr + "/fans";
-            poststr = TiebaWebRequestHelper.http(url, 0, false, "", ref cookieCon);
+            string url = "http://tieba.baidu.com/i/" + html + "/fans";
+            html = TiebaWebRequestHelper.http(url, 0, false, "", ref cookieCon);
 
             string pattern = @"<div class=""user""(.*?)</a></div></div></div></div>";
 
-            foreach (Match m in Regex.Matches(poststr, pattern))
+            foreach (Match m in Regex.Matches(html, pattern))
             {
                 rows = m.Groups[1].Value;
                 n = "";
@@ -1558,12 +1558,12 @@ namespace TBlib
                 inid = matches.Groups[1].Value;
                 n += inid;
 
-                BDreplyme.Add(n);
+                fans.Add(n);
 
             }
 
 
-            return BDreplyme;
+            return fans;
 
         }
 
@@ -1578,34 +1578,34 @@ namespace TBlib
             List<BDreplyme> BDReplyme = new List<BDreplyme>();
             string posturl = "http://tieba.baidu.com/i/" + user_p + "?fr=home";
 
-            BDreplyme body2;
-            string data2, b2, b22, upper2;
+            BDreplyme body;
+            string data, title, content, html;
 
             CookieContainer cookieCon = new System.Net.CookieContainer();
             cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-            upper2 = TiebaWebRequestHelper.http(posturl, 0, true, "", ref cookieCon);
-            upper2 = TiebaEncodingHelper.getsubstr(upper2, "PageData.itieba_id = '", "';");
+            html = TiebaWebRequestHelper.http(posturl, 0, true, "", ref cookieCon);
+            html = TiebaEncodingHelper.getsubstr(html, "PageData.itieba_id = '", "';");
 
-            string url = "http://tieba.baidu.com/i/" + upper2 + "/atme";
-            upper2 = TiebaWebRequestHelper.http(url, 0, false, "", ref cookieCon);
-            string pattern2 =
+            string url = "http://tieba.baidu.com/i/" + html + "/atme";
+            html = TiebaWebRequestHelper.http(url, 0, false, "", ref cookieCon);
+            string pattern =
                        @"atme_text clearfix j_atme([\s\S]+?)reply icon_reply";
-            foreach (Match m2 in Regex.Matches(upper2, pattern2))
+            foreach (Match m in Regex.Matches(html, pattern))
             {
-                data2 = ((Match)m2).Value;
-                body2.PUrl = "http://tieba.baidu.com/" + TiebaEncodingHelper.getsubstr(data2, "atme_content\"><a href=\""
+                data = m.Value;
+                body.PUrl = "http://tieba.baidu.com/" + TiebaEncodingHelper.getsubstr(data, "atme_content\"><a href=\""
                     , "\" target=\"_blank\">");
-                body2.TB = TiebaEncodingHelper.getsubstr(data2, "\"  target=\"_blank\">"
+                body.TB = TiebaEncodingHelper.getsubstr(data, "\"  target=\"_blank\">"
                     , "</a>");
-                body2.Time = TiebaEncodingHelper.getsubstr(data2, "feed_time\">"
+                body.Time = TiebaEncodingHelper.getsubstr(data, "feed_time\">"
                     , "</div>");
-                b2 = TiebaEncodingHelper.getsubstr(data2, "itb_thread", "_blank");
-                b2 = TiebaEncodingHelper.getsubstr(b2, "title=\"", "\" target=");
-                b22 = TiebaEncodingHelper.getsubstr(data2, "atme_content", "feed_from");
-                b22 = TiebaEncodingHelper.getsubstr(b22, "target=\"_blank\">", "</a></div>");
-                body2.Summary = b2 + " >> " + b22;
-                body2.user = "";
-                BDReplyme.Add(body2);
+                title = TiebaEncodingHelper.getsubstr(data, "itb_thread", "_blank");
+                title = TiebaEncodingHelper.getsubstr(title, "title=\"", "\" target=");
+                content = TiebaEncodingHelper.getsubstr(data, "atme_content", "feed_from");
+                content = TiebaEncodingHelper.getsubstr(content, "target=\"_blank\">", "</a></div>");
+                body.Summary = title + " >> " + content;
+                body.user = "";
+                BDReplyme.Add(body);
             }
             return BDReplyme;
 
@@ -1619,43 +1619,43 @@ namespace TBlib
         /// <returns></returns>
         public static List<BDStoreThread> getStoreThread(string BDUSS, string user_p)
         {
-            List<BDStoreThread> BDReplyme = new List<BDStoreThread>();
+            List<BDStoreThread> BDStoreThreads = new List<BDStoreThread>();
             string posturl = "http://tieba.baidu.com/i/" + user_p + "?fr=home";
 
-            BDStoreThread body2;
-            string data2, b2, upper2, b3;
+            BDStoreThread body;
+            string data, part, html, tbname;
 
             CookieContainer cookieCon = new System.Net.CookieContainer();
             cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-            upper2 = TiebaWebRequestHelper.http(posturl, 0, true, "", ref cookieCon);
-            upper2 = TiebaEncodingHelper.getsubstr(upper2, "PageData.itieba_id = '", "';");
+            html = TiebaWebRequestHelper.http(posturl, 0, true, "", ref cookieCon);
+            html = TiebaEncodingHelper.getsubstr(html, "PageData.itieba_id = '", "';");
 
-            string url = "http://tieba.baidu.com/i/" + upper2 + "/storethread";
-            upper2 = TiebaWebRequestHelper.http(url, 0, false, "", ref cookieCon);
-            string pattern2 =
+            string url = "http://tieba.baidu.com/i/" + html + "/storethread";
+            html = TiebaWebRequestHelper.http(url, 0, false, "", ref cookieCon);
+            string pattern =
                        @"feed_item clearfix feed_favts j_feed_favts([\s\S]+?)p_favth_menu";
-            foreach (Match m2 in Regex.Matches(upper2, pattern2))
+            foreach (Match m in Regex.Matches(html, pattern))
             {
-                data2 = ((Match)m2).Value;
-                body2.PUrl = "http://tieba.baidu.com/" + TiebaEncodingHelper.getsubstr(data2, "itb_thread\" href=\""
+                data = m.Value;
+                body.PUrl = "http://tieba.baidu.com/" + TiebaEncodingHelper.getsubstr(data, "itb_thread\" href=\""
                     , "\" title=\"");
-                b2 = TiebaEncodingHelper.getsubstr(data2, "itb_user"
+                part = TiebaEncodingHelper.getsubstr(data, "itb_user"
                     , "</span></div>");
-                body2.author = TiebaEncodingHelper.getsubstr(b2, "target=\"_blank\">"
+                body.author = TiebaEncodingHelper.getsubstr(part, "target=\"_blank\">"
                     , "</a>");
-                body2.time = TiebaEncodingHelper.getsubstr(data2, "favth_item_time\">"
+                body.time = TiebaEncodingHelper.getsubstr(data, "favth_item_time\">"
                     , "</span></div>");
 
-                b2 = TiebaEncodingHelper.getsubstr(data2, "itb_thread", "_blank");
-                b2 = TiebaEncodingHelper.getsubstr(b2, "title=\"", "\" target=");
-                body2.Title = b2;
+                part = TiebaEncodingHelper.getsubstr(data, "itb_thread", "_blank");
+                part = TiebaEncodingHelper.getsubstr(part, "title=\"", "\" target=");
+                body.Title = part;
 
-                b3 = TiebaEncodingHelper.getsubstr(data2, "itb_kw", "_blank");
-                b3 = TiebaEncodingHelper.getsubstr(b3, "title=\"", "\" target=");
-                body2.Title += " >> " + b3;
-                BDReplyme.Add(body2);
+                tbname = TiebaEncodingHelper.getsubstr(data, "itb_kw", "_blank");
+                tbname = TiebaEncodingHelper.getsubstr(tbname, "title=\"", "\" target=");
+                body.Title += " >> " + tbname;
+                BDStoreThreads.Add(body);
             }
-            return BDReplyme;
+            return BDStoreThreads;
 
         }
 
@@ -3042,27 +3042,27 @@ namespace TBlib
 
         public static List<string[]> getGThd(string bduss, string user_p)
         {
-            List<string[]> BDReplyme = new List<string[]>();
+            List<string[]> threads = new List<string[]>();
             CookieContainer cookieCon = new CookieContainer();
             cookieCon.Add(new Cookie("BDUSS", bduss.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
 
             string posturl = "http://tieba.baidu.com/i/" + user_p + "?fr=home";
-            string upper2 = TiebaWebRequestHelper.http(posturl, 0, true, "", ref cookieCon);
-            upper2 = TiebaEncodingHelper.getsubstr(upper2, "PageData.itieba_id = '", "';");
+            string itieba_id = TiebaWebRequestHelper.http(posturl, 0, true, "", ref cookieCon);
+            itieba_id = TiebaEncodingHelper.getsubstr(itieba_id, "PageData.itieba_id = '", "';");
 
-            string html = TiebaWebRequestHelper.http("http://tieba.baidu.com/i/" + upper2 + "/feature", 0, "", ref cookieCon);
+            string html = TiebaWebRequestHelper.http("http://tieba.baidu.com/i/" + itieba_id + "/feature", 0, "", ref cookieCon);
             string pattern =
                        @"<div class=""feature_title"">([\s\S]+?)</div></td>";
             foreach (Match m in Regex.Matches(html, pattern))
             {
-                string data = ((Match)m).Groups[1].Value;
+                string data = m.Groups[1].Value;
                 string title1 = (TiebaEncodingHelper.getsubstr(data, @"thread_title"" target=""_blank"" >", "</a></div>"));
                 string title2 = (TiebaEncodingHelper.getsubstr(data, @"target=""_blank"">                    ", @"        </a> 加为精品"));
                 string bdtb = (TiebaEncodingHelper.getsubstr(data, @"target=""_blank"">", @"吧</a>                </td>                    "));
                 string time_1 = (TiebaEncodingHelper.getsubstr(data, @"<div class=""feature_title_ext"">", "被吧主").Replace(" ", ""));
-                BDReplyme.Add(new string[] { title1, title2, bdtb, time_1 });
+                threads.Add(new string[] { title1, title2, bdtb, time_1 });
             }
-            return BDReplyme;
+            return threads;
 
         }
 
