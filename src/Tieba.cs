@@ -717,70 +717,70 @@ namespace TBlib
         public static List<BDFeed> GetBDFeed(string BDUSS)
         {
             List<BDFeed> BDFeeds = new List<BDFeed>();
-            BDFeed body2;
-            body2 = new BDFeed();
+            BDFeed body;
+            body = new BDFeed();
 
-            string url2 = "http://tieba.baidu.com/f/index/feedlist?is_new=1&tag_id=like&limit=25&last_tid=0";
+            string url = "http://tieba.baidu.com/f/index/feedlist?is_new=1&tag_id=like&limit=25&last_tid=0";
 
-            string data2;
-            string pattern2 =
+            string data;
+            string pattern =
                 "<li class=\"clearfix j_feed_li \"(.+?)</span></div></div></li>";
             
-            CookieContainer cookieCon1 = new System.Net.CookieContainer();
-            cookieCon1.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-            JObject jsondingyue = JObject.Parse(TiebaWebRequestHelper.http(url2, 0, true, "", ref cookieCon1));
+            CookieContainer cookieCon = new System.Net.CookieContainer();
+            cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
+            JObject jsondingyue = JObject.Parse(TiebaWebRequestHelper.http(url, 0, true, "", ref cookieCon));
 
-            postheadurl = new string[Regex.Matches((string)jsondingyue["data"]["html"], pattern2).Count];
-            int i1 = 0;
+            postheadurl = new string[Regex.Matches((string)jsondingyue["data"]["html"], pattern).Count];
+            int startthread = 0;
             finishthread = 0;
-            foreach (Match m2 in Regex.Matches((string)jsondingyue["data"]["html"], pattern2))
+            foreach (Match m in Regex.Matches((string)jsondingyue["data"]["html"], pattern))
             {
-                data2 = ((Match)m2).Value;
-                body2.PostUrl = TiebaEncodingHelper.getsubstr(data2, "data-thread-id=\"",
+                data = m.Value;
+                body.PostUrl = TiebaEncodingHelper.getsubstr(data, "data-thread-id=\"",
                     "\">");
-                body2.TBName = TiebaEncodingHelper.getsubstr(data2, "class=\"n_name feed-forum-link\" title=\"",
+                body.TBName = TiebaEncodingHelper.getsubstr(data, "class=\"n_name feed-forum-link\" title=\"",
                     "\" data-id");
-                body2.Title = TiebaEncodingHelper.getsubstr(data2, "title feed-item-link\" title=\"",
+                body.Title = TiebaEncodingHelper.getsubstr(data, "title feed-item-link\" title=\"",
                     "\" data-id");
-                body2.PostAuthor = TiebaEncodingHelper.getsubstr(data2, "class=\"post_author\">",
+                body.PostAuthor = TiebaEncodingHelper.getsubstr(data, "class=\"post_author\">",
                     "</a>");
-                body2.PostTime = TiebaEncodingHelper.getsubstr(data2, "class=\"time\">",
+                body.PostTime = TiebaEncodingHelper.getsubstr(data, "class=\"time\">",
                     "</span>");
-                body2.PostSign = TiebaEncodingHelper.getsubstr(data2, "<em data-num=\"",
+                body.PostSign = TiebaEncodingHelper.getsubstr(data, "<em data-num=\"",
                     "\">");
-                string[] getstr = new string[2];
-                getstr[0] = body2.PostAuthor;
-                getstr[1] = (i1).ToString();
-                i1++;
+                string[] feedauthor = new string[2];
+                feedauthor[0] = body.PostAuthor;
+                feedauthor[1] = startthread.ToString();
+                startthread++;
                 Thread thread = new Thread(getuserimgstr);   
-                thread.Start(getstr);
+                thread.Start(feedauthor);
                 
                 try
                 {
-                    body2.Content = TiebaEncodingHelper.getsubstr(data2, "<div class=\"n_txt\">",
+                    body.Content = TiebaEncodingHelper.getsubstr(data, "<div class=\"n_txt\">",
                         "</div>");
                 }
                 catch
                 {
-                    body2.Content = "";
+                    body.Content = "";
                 }
                 try
                 {
-                    body2.ImageUrl = TiebaEncodingHelper.getsubstr(data2, "original=\"", "\" oriWidth=");
+                    body.ImageUrl = TiebaEncodingHelper.getsubstr(data, "original=\"", "\" oriWidth=");
 
                 }
                 catch
                 {
-                    body2.ImageUrl = "";
+                    body.ImageUrl = "";
                 }
-                BDFeeds.Add(body2);
+                BDFeeds.Add(body);
 
             }
             while (true)
             {
-                if (finishthread == i1)
+                if (finishthread == startthread)
                 {
-                    for (int i = 0; i < i1; i++)
+                    for (int i = 0; i < startthread; i++)
                     {
                         BDFeed tmp = BDFeeds[i];
                         tmp.authorhead = postheadurl[i];
@@ -1366,14 +1366,14 @@ namespace TBlib
 
         public static void getuserimgstr(object name)
         {
-            string[] BDfeednum = (string[])name;
+            string[] feedauthor = (string[])name;
 
             try
             {
-                JObject jsond_2 = JObject.Parse(TiebaWebRequestHelper.http("http://tieba.baidu.com/home/get/panel?ie=utf-8&un=" + TiebaEncodingHelper.encodeutf8(BDfeednum[0])));
+                JObject panel = JObject.Parse(TiebaWebRequestHelper.http("http://tieba.baidu.com/home/get/panel?ie=utf-8&un=" + TiebaEncodingHelper.encodeutf8(feedauthor[0])));
                 lock (objlock)
                 {
-                    postheadurl[Convert.ToInt32(BDfeednum[1])] = "http://tb.himg.baidu.com/sys/portrait/item/" + (string)jsond_2["data"]["portrait"];
+                    postheadurl[Convert.ToInt32(feedauthor[1])] = "http://tb.himg.baidu.com/sys/portrait/item/" + (string)panel["data"]["portrait"];
                     finishthread += 1;
                 }
             }
@@ -1382,7 +1382,7 @@ namespace TBlib
                 lock (objlock)
                 {
 
-                    postheadurl[Convert.ToInt32(BDfeednum[1])] = "./img/timg.jpg";
+                    postheadurl[Convert.ToInt32(feedauthor[1])] = "./img/timg.jpg";
                     finishthread += 1;
                 }
             }
