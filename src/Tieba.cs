@@ -1157,9 +1157,9 @@ namespace TBlib
         /// <returns></returns>
         public static bool TesBDUSS(string BDUSS)
         {
-            CookieContainer cookieCon1 = new System.Net.CookieContainer();
-            cookieCon1.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-            if (TiebaWebRequestHelper.http("http://tieba.baidu.com/f/user/json_userinfo?_=1454155863097", 0, "", ref cookieCon1) == "null")
+            CookieContainer cookieCon = new System.Net.CookieContainer();
+            cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
+            if (TiebaWebRequestHelper.http("http://tieba.baidu.com/f/user/json_userinfo?_=1454155863097", 0, "", ref cookieCon) == "null")
                 return false;
             return true;
         }
@@ -1171,9 +1171,9 @@ namespace TBlib
         /// <returns></returns>
         public static string GetName(string BDUSS)
         {
-            CookieContainer cookieCon1 = new System.Net.CookieContainer();
-            cookieCon1.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-            string json = TiebaWebRequestHelper.http("http://tieba.baidu.com/f/user/json_userinfo?_=1454155863097", 0, "", ref cookieCon1);
+            CookieContainer cookieCon = new System.Net.CookieContainer();
+            cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
+            string json = TiebaWebRequestHelper.http("http://tieba.baidu.com/f/user/json_userinfo?_=1454155863097", 0, "", ref cookieCon);
             return TiebaEncodingHelper.decodegbk(TiebaEncodingHelper.GetBetween(json, "user_name_url\":\"", "\",\"user_name_weak"));
             
         }
@@ -1185,8 +1185,8 @@ namespace TBlib
         /// <returns></returns>
         public static string getUid(string name)
         {
-            string qqTestRe = HttpUtility.UrlEncode(System.Text.Encoding.UTF8.GetBytes(name));
-            string id = TiebaEncodingHelper.getsubstr(TiebaWebRequestHelper.http("http://tieba.baidu.com/home/get/panel?ie=utf-8&un=" + qqTestRe), "id\":", ",",0);
+            string encodedname = HttpUtility.UrlEncode(System.Text.Encoding.UTF8.GetBytes(name));
+            string id = TiebaEncodingHelper.getsubstr(TiebaWebRequestHelper.http("http://tieba.baidu.com/home/get/panel?ie=utf-8&un=" + encodedname), "id\":", ",",0);
             return id;
         }
 
@@ -1199,9 +1199,9 @@ namespace TBlib
         {
             BDUMsg body = new BDUMsg();
             string html = "";
-            CookieContainer cookieCon1 = new System.Net.CookieContainer();
-            cookieCon1.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-            html = TiebaWebRequestHelper.http("http://tieba.baidu.com/f/user/json_userinfo?_=1454155863097", 0, "", ref cookieCon1);
+            CookieContainer cookieCon = new System.Net.CookieContainer();
+            cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
+            html = TiebaWebRequestHelper.http("http://tieba.baidu.com/f/user/json_userinfo?_=1454155863097", 0, "", ref cookieCon);
             body.Email = TiebaEncodingHelper.getsubstr(html, "email\":\"", "\",\"ope");
             body.Phone = TiebaEncodingHelper.getsubstr(html, "mobilephone\":\"", "\",\"ema");
             body.User_Portrait = TiebaEncodingHelper.getsubstr(html, "user_portrait\":\"", "\",\"user_nam");
@@ -1226,9 +1226,9 @@ namespace TBlib
         {
             string pagenum;
             string html = "";
-            CookieContainer cookieCon1 = new System.Net.CookieContainer();
-            cookieCon1.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-            html = TiebaWebRequestHelper.http("http://tieba.baidu.com/f/like/mylike?&pn=1", 0, true, "", ref cookieCon1);
+            CookieContainer cookieCon = new System.Net.CookieContainer();
+            cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
+            html = TiebaWebRequestHelper.http("http://tieba.baidu.com/f/like/mylike?&pn=1", 0, true, "", ref cookieCon);
             try
             {
                 pagenum = TiebaEncodingHelper.getsubstr(html, "下一页", "尾页");
@@ -1259,9 +1259,9 @@ namespace TBlib
         {
             string key = "cur_exp";
             string html = "";
-            CookieContainer cookieCon1 = new System.Net.CookieContainer();
-            cookieCon1.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-            html = TiebaWebRequestHelper.http("http://tieba.baidu.com/f/like/mylike?&pn=" + Convert.ToString(num), 0, true, "", ref cookieCon1);
+            CookieContainer cookieCon = new System.Net.CookieContainer();
+            cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
+            html = TiebaWebRequestHelper.http("http://tieba.baidu.com/f/like/mylike?&pn=" + Convert.ToString(num), 0, true, "", ref cookieCon);
             if (html.Contains(key))
             {
                 return (html.Length - html.Replace(key, "").Length) / key.Length - 1;
@@ -1281,10 +1281,10 @@ namespace TBlib
             detail = new BDDetail();
             string html = "";
 
-            CookieContainer cookieCon1 = new CookieContainer();
-            cookieCon1.Add(new Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
+            CookieContainer cookieCon = new CookieContainer();
+            cookieCon.Add(new Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
 
-            html = TiebaWebRequestHelper.http("http://www.baidu.com/p/" + TiebaEncodingHelper.encodeutf8(Name) + "/detail", 0, "", ref cookieCon1);
+            html = TiebaWebRequestHelper.http("http://www.baidu.com/p/" + TiebaEncodingHelper.encodeutf8(Name) + "/detail", 0, "", ref cookieCon);
             try
             {
                 detail.Genter = TiebaEncodingHelper.getsubstr(html, "性别", "生日");
@@ -1324,7 +1324,7 @@ namespace TBlib
                 detail.Profile = "你什么都没有留下";
             }
 
-            html = TiebaWebRequestHelper.http("http://tieba.baidu.com/home/main?un=" + TiebaEncodingHelper.encodegbk(Name) + "&fr=index", 0, true, "", ref cookieCon1);
+            html = TiebaWebRequestHelper.http("http://tieba.baidu.com/home/main?un=" + TiebaEncodingHelper.encodegbk(Name) + "&fr=index", 0, true, "", ref cookieCon);
             try
             {
                 detail.Age = TiebaEncodingHelper.getsubstr(html, "吧龄:", "</span>");
@@ -2074,7 +2074,7 @@ namespace TBlib
             posturl = posturl + "&sign=" + TiebaEncodingHelper.getSign(posturl);
             string ret = TiebaWebRequestHelper.HTTP_GO(URLstr, 1, posturl, BDUSS, "");
             string error_code = TiebaEncodingHelper.GetBetween(ret, "error_code\":\"", "\"");
-            JObject json1 = JObject.Parse(ret);
+            JObject json = JObject.Parse(ret);
             errcode = error_code;
             if (error_code == "0")
             {
@@ -2087,8 +2087,8 @@ namespace TBlib
             }
             else if (error_code == "5" || error_code == "6")
             {
-                Vcode_md5_s = (string)json1["info"]["vcode_md5"];
-                Vcodeurl_s = (string)json1["info"]["vcode_pic_url"];
+                Vcode_md5_s = (string)json["info"]["vcode_md5"];
+                Vcodeurl_s = (string)json["info"]["vcode_pic_url"];
                 msg1 = error_code == "5" ? "需要验证码" : "验证码错误";
             }
             else if (error_code == "220034")
@@ -2101,7 +2101,7 @@ namespace TBlib
             }
             else
             {
-                msg1 = (string)json1["error_msg"];
+                msg1 = (string)json["error_msg"];
             }
             msg = msg1;
             Vcode_md5 = Vcode_md5_s;
@@ -2138,7 +2138,7 @@ namespace TBlib
             vcodemd5 = "";
             string vcodeurl_s = "";
             string error_code = TiebaEncodingHelper.GetBetween(ret, "error_code\":\"", "\"");
-            JObject json1 = JObject.Parse(ret);
+            JObject json = JObject.Parse(ret);
             errcode = error_code;
             if (error_code == "0")
             {
@@ -2151,8 +2151,8 @@ namespace TBlib
             }
             else if (error_code == "5" || error_code == "6")
             {
-                vcodemd5 = (string)json1["info"]["vcode_md5"];
-                vcodeurl_s = (string)json1["info"]["vcode_pic_url"];
+                vcodemd5 = (string)json["info"]["vcode_md5"];
+                vcodeurl_s = (string)json["info"]["vcode_pic_url"];
                 msg1 = error_code == "5" ? "需要验证码" : "验证码错误";
                 vcodemd5 = TiebaEncodingHelper.GetBetween(ret, "vcode_md5\":\"", "\",");
             }
@@ -2166,7 +2166,7 @@ namespace TBlib
             }
             else
             {
-                msg1 = (string)json1["error_msg"];
+                msg1 = (string)json["error_msg"];
             }
             vcodeurl = vcodeurl_s;
             msg = msg1;
@@ -2230,9 +2230,9 @@ namespace TBlib
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 CookieContainer cookieCon = new System.Net.CookieContainer();
                 cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-                string stringa = WapContentCheck(content, timestamp);
+                string wapcontent = WapContentCheck(content, timestamp);
                 string poststr;
-                poststr = "ti=" + TiebaEncodingHelper.encodeutf8(title) + "&co=" + stringa + "&fid=" + fid + "&src=2&word=" + TiebaEncodingHelper.encodeutf8(tbname) + "&tbs=" + tbs + "&lp=5020&hasprefix=0";
+                poststr = "ti=" + TiebaEncodingHelper.encodeutf8(title) + "&co=" + wapcontent + "&fid=" + fid + "&src=2&word=" + TiebaEncodingHelper.encodeutf8(tbname) + "&tbs=" + tbs + "&lp=5020&hasprefix=0";
                 JObject json = JObject.Parse(TiebaWebRequestHelper.http(posturl, 1, poststr, ref cookieCon));
                 md5 = "";
                 md5_type = 0;
@@ -2285,9 +2285,9 @@ namespace TBlib
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 CookieContainer cookieCon = new System.Net.CookieContainer();
                 cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-                string stringa = WapContentCheck(content, timestamp);
+                string wapcontent = WapContentCheck(content, timestamp);
                 string poststr;
-                poststr = "ti=" + TiebaEncodingHelper.encodeutf8(title) + "&co=" + stringa + "&bs=" + vcodemd5 + "&input_vcode=" + TiebaEncodingHelper.encodeutf8(vcode) + "&fid=" + fid + "&src=2&word=" + TiebaEncodingHelper.encodeutf8(tbname) + "&tbs=" + tbs + "&lp=5020&hasprefix=0";
+                poststr = "ti=" + TiebaEncodingHelper.encodeutf8(title) + "&co=" + wapcontent + "&bs=" + vcodemd5 + "&input_vcode=" + TiebaEncodingHelper.encodeutf8(vcode) + "&fid=" + fid + "&src=2&word=" + TiebaEncodingHelper.encodeutf8(tbname) + "&tbs=" + tbs + "&lp=5020&hasprefix=0";
                 JObject json = JObject.Parse(TiebaWebRequestHelper.http(posturl, 1, poststr, ref cookieCon));
                 md5 = "";
                 md5_type = 0;
@@ -2338,9 +2338,9 @@ namespace TBlib
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 CookieContainer cookieCon = new System.Net.CookieContainer();
                 cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-                string stringa = WapContentCheck(content, timestamp);
+                string wapcontent = WapContentCheck(content, timestamp);
                 string poststr;
-                poststr = "co=" + stringa + "&fid=" + fid + "&src=1&word=" + TiebaEncodingHelper.encodeutf8(tbname) + "&tbs=" + tbs + "&z=" + tid + "&lp=5020";
+                poststr = "co=" + wapcontent + "&fid=" + fid + "&src=1&word=" + TiebaEncodingHelper.encodeutf8(tbname) + "&tbs=" + tbs + "&z=" + tid + "&lp=5020";
                 JObject json = JObject.Parse(TiebaWebRequestHelper.http(posturl, 1, poststr, ref cookieCon));
                 md5 = "";
                 md5_type = 0;
@@ -2393,9 +2393,9 @@ namespace TBlib
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 CookieContainer cookieCon = new System.Net.CookieContainer();
                 cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-                string stringa = WapContentCheck(content, timestamp);
+                string wapcontent = WapContentCheck(content, timestamp);
                 string poststr;
-                poststr = "co=" + stringa + "&_t=" + timestamp + "&tag=11&bs=" + vcodemd5 + "&input_vcode=" + TiebaEncodingHelper.encodeutf8(vcode) + "&fid=" + fid + "&src=1&word=" + TiebaEncodingHelper.encodeutf8(tbname) + "&tbs=" + tbs + "&z=" + tid + "&lp=5020";
+                poststr = "co=" + wapcontent + "&_t=" + timestamp + "&tag=11&bs=" + vcodemd5 + "&input_vcode=" + TiebaEncodingHelper.encodeutf8(vcode) + "&fid=" + fid + "&src=1&word=" + TiebaEncodingHelper.encodeutf8(tbname) + "&tbs=" + tbs + "&z=" + tid + "&lp=5020";
                 JObject json = JObject.Parse(TiebaWebRequestHelper.http(posturl, 1, poststr, ref cookieCon));
                 md5 = "";
                 md5_type = 0;
@@ -2448,9 +2448,9 @@ namespace TBlib
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 CookieContainer cookieCon = new System.Net.CookieContainer();
                 cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-                string stringa = WapContentCheck(content, timestamp);
+                string wapcontent = WapContentCheck(content, timestamp);
                 string poststr;
-                poststr = "co=" + stringa + "&fid=" + fid + "&src=1&z=" + tid + "&pid=" + pid + "&lzl_id=" + lzlid + "&floor=" + floor + "&word=" + TiebaEncodingHelper.encodeutf8(tbname) + "&tbs=" + tbs;
+                poststr = "co=" + wapcontent + "&fid=" + fid + "&src=1&z=" + tid + "&pid=" + pid + "&lzl_id=" + lzlid + "&floor=" + floor + "&word=" + TiebaEncodingHelper.encodeutf8(tbname) + "&tbs=" + tbs;
                 JObject json = JObject.Parse(TiebaWebRequestHelper.http(posturl, 1, poststr, ref cookieCon));
                 md5 = "";
                 md5_type = 0;
@@ -2505,9 +2505,9 @@ namespace TBlib
                 string tbs = TiebaEncodingHelper.getTbs(BDUSS);
                 CookieContainer cookieCon = new System.Net.CookieContainer();
                 cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
-                string stringa = WapContentCheck(content, timestamp);
+                string wapcontent = WapContentCheck(content, timestamp);
                 string poststr;
-                poststr = "co=" + stringa + "&bs=" + vcodemd5 + "&input_vcode=" + TiebaEncodingHelper.encodeutf8(vcode) + "&fid=" + fid + "&src=1&z=" + tid + "&pid=" + pid + "&lzl_id=" + lzlid + "&floor=" + floor + "&word=" + TiebaEncodingHelper.encodeutf8(tbname) + "&tbs=" + tbs;
+                poststr = "co=" + wapcontent + "&bs=" + vcodemd5 + "&input_vcode=" + TiebaEncodingHelper.encodeutf8(vcode) + "&fid=" + fid + "&src=1&z=" + tid + "&pid=" + pid + "&lzl_id=" + lzlid + "&floor=" + floor + "&word=" + TiebaEncodingHelper.encodeutf8(tbname) + "&tbs=" + tbs;
                 JObject json = JObject.Parse(TiebaWebRequestHelper.http(posturl, 1, poststr, ref cookieCon));
                 md5 = "";
                 md5_type = 0;
@@ -3021,23 +3021,23 @@ namespace TBlib
 
         public static List<string[]> getDelThd(string bduss, string type)
         {
-            List<string[]> BDReplyme = new List<string[]>();
+            List<string[]> threads = new List<string[]>();
 
-            CookieContainer cookieCon1 = new CookieContainer();
-            cookieCon1.Add(new Cookie("BDUSS", bduss.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
+            CookieContainer cookieCon = new CookieContainer();
+            cookieCon.Add(new Cookie("BDUSS", bduss.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
             const string url = "http://tieba.baidu.com/pmc/userthreadinfo";
             string poststr = string.Format("bywho={0}&curpage=1&pagenum=20", type);
-            JObject jsonRte = JObject.Parse(TiebaWebRequestHelper.http(url, 1, poststr, ref cookieCon1));
-            for (int i = 0; i < ((JArray)jsonRte[string.Format("{0}Posts", type.Replace("bawu", "barService").Replace("louzhu", "landlord"))]["userthreadinfo"]["data"]).Count; i++)
+            JObject json = JObject.Parse(TiebaWebRequestHelper.http(url, 1, poststr, ref cookieCon));
+            for (int i = 0; i < ((JArray)json[string.Format("{0}Posts", type.Replace("bawu", "barService").Replace("louzhu", "landlord"))]["userthreadinfo"]["data"]).Count; i++)
             {
-                BDReplyme.Add(new string[]{
-                        (string)jsonRte[string.Format("{0}Posts",type.Replace("bawu","barService").Replace("louzhu","landlord"))]["userthreadinfo"]["data"][i]["forum_name"],
-                        (string)jsonRte[string.Format("{0}Posts",type.Replace("bawu","barService").Replace("louzhu","landlord"))]["userthreadinfo"]["data"][i]["title"],
-                        (string)jsonRte[string.Format("{0}Posts",type.Replace("bawu","barService").Replace("louzhu","landlord"))]["userthreadinfo"]["data"][i]["content"],
-                        (string)jsonRte[string.Format("{0}Posts",type.Replace("bawu","barService").Replace("louzhu","landlord"))]["userthreadinfo"]["data"][i]["sys_del_reason_no"]
+                threads.Add(new string[]{
+                        (string)json[string.Format("{0}Posts",type.Replace("bawu","barService").Replace("louzhu","landlord"))]["userthreadinfo"]["data"][i]["forum_name"],
+                        (string)json[string.Format("{0}Posts",type.Replace("bawu","barService").Replace("louzhu","landlord"))]["userthreadinfo"]["data"][i]["title"],
+                        (string)json[string.Format("{0}Posts",type.Replace("bawu","barService").Replace("louzhu","landlord"))]["userthreadinfo"]["data"][i]["content"],
+                        (string)json[string.Format("{0}Posts",type.Replace("bawu","barService").Replace("louzhu","landlord"))]["userthreadinfo"]["data"][i]["sys_del_reason_no"]
                     });
             }
-            return BDReplyme;
+            return threads;
         }
 
         public static List<string[]> getGThd(string bduss, string user_p)
