@@ -42,7 +42,6 @@ namespace TBlib
             requestStream.Close();
 
             HttpWebResponse loginResponse = (HttpWebResponse)loginRequest.GetResponse();
-            Stream loginStream = loginResponse.GetResponseStream();
             loginResponse.Close();
             CookieCollection cookCol = cookieCon.GetCookies(new Uri("http://tieba.baidu.com/"));
             string BDUSS = "";
@@ -82,7 +81,6 @@ namespace TBlib
             requestStream.Write(loginPayLoadBytes, 0, loginPayLoadBytes.Length);
             requestStream.Close();
             HttpWebResponse loginResponse = (HttpWebResponse)loginRequest.GetResponse();
-            Stream loginStream = loginResponse.GetResponseStream();
             loginResponse.Close();
             CookieCollection cookCol = cookieCon.GetCookies(new Uri("http://tieba.baidu.com/"));
             string BDUSS = "";
@@ -988,12 +986,11 @@ namespace TBlib
                     {
                         thdcontent += "<br/>";
                     }
-                    JArray imgcontent1 = (JArray)jsonhotthread["data"]["thread_list"][i]["media"];
                     for (int j = 0; j < mediaArray.Count; j++)
                     {
-                        if ((string)imgcontent1[j]["type"] == "pic")
+                        if ((string)mediaArray[j]["type"] == "pic")
                         {
-                            thdcontent = thdcontent + "<img onclick='callbackObj.web_showimg(\\\"" + AttrJs((string)imgcontent1[j]["big_pic"]) + "\\\");' class='img_t' src='" + HttpUtility.HtmlEncode((string)imgcontent1[j]["small_pic"]) + "' />";
+                            thdcontent = thdcontent + "<img onclick='callbackObj.web_showimg(\\\"" + AttrJs((string)mediaArray[j]["big_pic"]) + "\\\");' class='img_t' src='" + HttpUtility.HtmlEncode((string)mediaArray[j]["small_pic"]) + "' />";
                         }
                         if (j >= 2)
                         {
@@ -1697,8 +1694,6 @@ namespace TBlib
             HttpWebRequest request;
             request = (HttpWebRequest)WebRequest.Create(@"http://himg.baidu.com/sys/upload/" + BDu_p);
 
-            CookieContainer code = new CookieContainer();
-            request.CookieContainer = code;
             request.AllowAutoRedirect = true;
 
             //设置Cookie
@@ -1709,17 +1704,17 @@ namespace TBlib
             string boundary = "----------ei4cH2KM7gL6cH2ae0Ij5cH2cH2gL6";
             request.ContentType = "multipart/form-data; boundary=" + boundary;
 
-            byte[] bs = Encoding.UTF8.GetBytes(TBlib.Properties.Resources.String1);
+            byte[] head = Encoding.UTF8.GetBytes(TBlib.Properties.Resources.String1);
 
-            byte[] bs2 = Encoding.UTF8.GetBytes(TBlib.Properties.Resources.String2);
+            byte[] tail = Encoding.UTF8.GetBytes(TBlib.Properties.Resources.String2);
             WebClient wc = new WebClient();
-            byte[] bs3 = wc.DownloadData(path);
+            byte[] image = wc.DownloadData(path);
             wc.Dispose();
             Stream os;
             os = request.GetRequestStream();
-            os.Write(bs, 0, bs.Length); //写入参数
-            os.Write(bs3, 0, bs3.Length);
-            os.Write(bs2, 0, bs2.Length);
+            os.Write(head, 0, head.Length); //写入参数
+            os.Write(image, 0, image.Length);
+            os.Write(tail, 0, tail.Length);
             os.Close();
             var respon = request.GetResponse() as HttpWebResponse;
             respon.GetResponseStream().Close();
