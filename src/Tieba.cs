@@ -235,7 +235,7 @@ namespace TBlib
                 JObject json = JObject.Parse(html);
                 if ((string)json["error_code"] == "0")
                 {
-                    JArray content1 = (JArray)json["thread_list"];
+                    JArray threads = (JArray)json["thread_list"];
                     ArrayList tmptitle = new ArrayList();
                     ArrayList tmptid = new ArrayList();
                     ArrayList tmpname = new ArrayList();
@@ -250,7 +250,7 @@ namespace TBlib
 
                     maxpage = (string)json["page"]["total_page"];
                     head = (string)json["forum"]["avatar"];
-                    for (int i = 0; i < content1.Count; i++)
+                    for (int i = 0; i < threads.Count; i++)
                     {
                         string ex = "";
                         if ((string)json["thread_list"][i]["is_good"] == "1")
@@ -276,11 +276,11 @@ namespace TBlib
                         {
                             string thdcontent;
                             thdcontent = HttpUtility.HtmlEncode((string)json["thread_list"][i]["abstract"][0]["text"]) + "...<br/>";
-                            JArray imgcontent1;
+                            JArray media;
                             try
                             {
-                                imgcontent1 = (JArray)json["thread_list"][i]["media"];
-                                for (int j = 0; j < imgcontent1.Count; j++)
+                                media = (JArray)json["thread_list"][i]["media"];
+                                for (int j = 0; j < media.Count; j++)
                                 {
                                     if ((string)json["thread_list"][i]["media"][j]["type"] == "3")
                                     {
@@ -375,7 +375,7 @@ namespace TBlib
                 JObject json = JObject.Parse(html);
                 if ((string)json["error_code"] == "0")
                 {
-                    JArray content1 = (JArray)json["post_list"];
+                    JArray posts = (JArray)json["post_list"];
                     ArrayList tmp_content = new ArrayList();
                     ArrayList tmp_author = new ArrayList();
                     ArrayList tmp_pid = new ArrayList();
@@ -395,7 +395,7 @@ namespace TBlib
                     {
                         tempauthorname = lz_name;
                     }
-                    for (int i = 0; i < content1.Count; i++)
+                    for (int i = 0; i < posts.Count; i++)
                     {
                         JArray contentinfo = (JArray)json["post_list"][i]["content"];
                         string posttext = "";
@@ -623,7 +623,7 @@ namespace TBlib
             JObject json = JObject.Parse(html);
             if ((string)json["error_code"] == "0")
             {
-                JArray content1 = (JArray)json["subpost_list"];
+                JArray subposts = (JArray)json["subpost_list"];
                 ArrayList tmp_content = new ArrayList();
                 ArrayList tmp_author = new ArrayList();
                 ArrayList tmp_leave = new ArrayList();
@@ -631,7 +631,7 @@ namespace TBlib
                 ArrayList tmp_head = new ArrayList();
                 ArrayList tmp_pid = new ArrayList();
                 maxpage = (string)json["page"]["total_page"];
-                for (int i = isrefresh == true ? 0 : ((page == "1") ? 2 : 0); i < content1.Count; i++)
+                for (int i = isrefresh == true ? 0 : ((page == "1") ? 2 : 0); i < subposts.Count; i++)
                 {
                     JArray contentinfo = (JArray)json["subpost_list"][i]["content"];
                     string posttext = "";
@@ -1027,8 +1027,8 @@ namespace TBlib
         /// <returns></returns>   
         public static string deletetag(string c)
         {
-            Regex reg3 = new Regex(@"<span class=""topic-tag""(.+?)"">");
-            MatchCollection match = reg3.Matches(c);
+            Regex reg = new Regex(@"<span class=""topic-tag""(.+?)"">");
+            MatchCollection match = reg.Matches(c);
             string temp = c;
             for (int i = 0; i < match.Count; i++)
             {
@@ -2909,11 +2909,11 @@ namespace TBlib
                 CookieContainer cookieCon = new System.Net.CookieContainer();
                 cookieCon.Add(new System.Net.Cookie("BDUSS", BDUSS.Replace("BDUSS=", "").Replace(";", ""), "/", ".baidu.com"));
                 string html = TiebaWebRequestHelper.http("http://tieba.baidu.com/f/like/mylike?&pn=" + pn, 0, true, "", ref cookieCon);
-                Regex reg0 = new Regex(@"<a href=""/f\?kw=(.+?)"" title=""");
-                MatchCollection match0 = reg0.Matches(html);
-                for (int i = 0; i < match0.Count; i++)
+                Regex reg = new Regex(@"<a href=""/f\?kw=(.+?)"" title=""");
+                MatchCollection match = reg.Matches(html);
+                for (int i = 0; i < match.Count; i++)
                 {
-                    list.Add(TiebaEncodingHelper.decodegbk(match0[i].Value.Replace("<a href=\"/f?kw=", "").Replace("\" title=\"", "")));
+                    list.Add(TiebaEncodingHelper.decodegbk(match[i].Value.Replace("<a href=\"/f?kw=", "").Replace("\" title=\"", "")));
                 }
                 tbname = (string[])list.ToArray(typeof(string));
                 return true;
@@ -2959,8 +2959,8 @@ namespace TBlib
                 string posturl = "_client_id=wappc_1465398465172_538&_client_type=2&_client_version=6.0.1&from=1316a&model=GT-N7100&query=" + TiebaEncodingHelper.encodeutf8(tbname) + @"&timestamp=" + TiebaEncodingHelper.Timestamp();
                 posturl = posturl + "&sign=" + TiebaEncodingHelper.getSign(posturl);
                 JObject json = JObject.Parse(TiebaWebRequestHelper.http("http://c.tieba.baidu.com/c/f/forum/search", 1, posturl));
-                JArray content = (JArray)json["forum_list"];
-                if (content.Count == 0)
+                JArray forums = (JArray)json["forum_list"];
+                if (forums.Count == 0)
                 {
                     return null;
                 }
